@@ -1,0 +1,40 @@
+using UnityEngine;
+
+namespace S2U
+{
+	[LINK_ENTITY_TO_CLASS("trigger_once", typeof(trigger_once))]
+	public class trigger_once : BaseTrigger
+	{
+		[DEFINE_OUTPUT("OnTrigger")]
+		SourceOutput onTrigger;
+
+		public override void Spawn()
+		{
+			base.Spawn();
+			InitTrigger();
+		}
+
+		public void OnTriggerEnter(Collider other)
+		{
+			// Only colliders on the entity layer carrying a CBaseEntity count.
+			if(other.gameObject.layer != SourceEngine.entityLayer)
+				return;
+
+			CBaseEntity project = other.GetComponent<CBaseEntity>();
+			if(project == null)
+				return;
+
+			if(HasSpawnFlags(spawnflags.TRIGGER_ALLOW_PLAYERS) && project.isPlayer)
+			{
+				CollEvent();
+			}
+		}
+
+		void CollEvent()
+		{
+			onTrigger.FireOutput(this);
+			// Destroying the trigger makes it fire at most once.
+			Destroy(gameObject);
+		}
+	}
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+using S2U;
+using Animations;
+
+/// <summary>
+/// This class has no behaviour of its own beyond CBaseEntity.
+/// </summary>
+public class light_environment : CBaseEntity {
+
+}

@@ -1,0 +1,201 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+using UnityEngine;
+
+namespace S2U
+{
+    // A file search result, this also handles searches for files in cross platform
+    // asset bundles.
+    public struct SourceFileSearch
+    {
+        public bool fileFound
+        {
+            get
+            {
+                return foundInPackage || fileStr != null || crossPlatformAsset != null;
+            }
+        }
+
+        // Found inside a source package sytem.
+        bool foundInPackage;
+        // Found inside a source package system.
+        SourceFilePackageSearchResult packageSearchResult;
+        // Found in an operating system.
+        string fileStr;
+
+        // Cross platform assets, when exporting for cross platform, these are assets
+        // that are loaded at runtime outside of the resource system, with the file path
+        // information being provided at build time in the file settings.
+        public TextAsset crossPlatformAsset;
+
+        public SourceFileSearch(string fileName)
+        {
+            this.fileStr = null;
+            this.foundInPackage = false;
+            this.packageSearchResult = null;
+            this.crossPlatformAsset = null;
+
+            Search(fileName);
+        }
+
+        /// <summary>
+        /// Search order: packages first. On VPK platforms the bundled cross-platform assets come
+        /// next, and the disk is never tried. Elsewhere the disk is tried. Names are lowercased
+        /// only on VPK platforms.
+        /// </summary>
+        public void Search(string fileName)
+        {
+            if(!SourceFileSystem.initialized)
+            {
+                SourceFileSystem.Initialize();
+            }
+            // Lowercasing on VPK platforms keeps package and asset lookups independent of case.
+            if(S2UCrossPlatform.IsVPKPlatform())
+            {
+                fileName = fileName.ToLower();
+            }
+
+            packageSearchResult = SourceFileSystem.SearchFilePackage(fileName);
+            if(packageSearchResult.found)
+            {
+                this.fileStr = null;
+                this.foundInPackage = true;
+                this.crossPlatformAsset = null;
+                return;
+            } else
+            {
+                if(S2UCrossPlatform.IsVPKPlatform())
+                {
+                    this.fileStr = null;
+                    this.foundInPackage = false;
+                    this.crossPlatformAsset = S2UCrossPlatformInfo.inst.GetFile(fileName);
+                    return;
+                }
+
+                string strRes = SourceFileSystem.SearchFileOS(fileName);
+
+                if(!string.IsNullOrEmpty(strRes))
+                {
+                    this.fileStr = strRes;
+                    this.foundInPackage = false;
+                    
+                    this.crossPlatformAsset = null;
+                    return;
+                }
+            }
+
+
+            this.foundInPackage = false;
+            this.fileStr = null;
+            this.crossPlatformAsset = null;
+        }
+
+        /// <summary>
+        /// Reads from the same source Search chose. Returns null when nothing was found.
+        /// </summary>
+        public byte[] GetFileBytes()
+        {
+            if(foundInPackage)
+            {
+                return packageSearchResult.GetFilePackage().GetFileBytes(packageSearchResult.GetFilePointer());
+            } else
+            {
+                if(!string.IsNullOrEmpty(fileStr))
+                {
+                    return File.ReadAllBytes(fileStr);
+                } else
+                {
+                    if(crossPlatformAsset != null)
+                    {
+                        return crossPlatformAsset.bytes;
+                    }
+                }
+            }
+
+            return null;
+        }
+
+        /// <summary>
+        /// Package data is decoded by StreamReader, which detects the encoding or falls back to
+        /// UTF-8. Asset text is split only on the current platform's newline sequence.
+        /// </summary>
+        public string[] GetFileStrings()
+        {
+            if(!foundInPackage)
+            {
+                if(!string.IsNullOrEmpty(fileStr))
+                {
+                    return File.ReadAllLines(fileStr);
+                }
+                else
+                {
+                    if(crossPlatformAsset != null)
+                    {
+                        return crossPlatformAsset.text.Split(new string[] { Environment.NewLine }, StringSplitOptions.None);
+                    }
+                }
+                // Not found in any source.
+                return null;
+            }
+
+            List<string> strings = new List<string>();
+            using (var stream = new MemoryStream(GetFileBytes()))
+            {
+                using (StreamReader reader = new StreamReader(stream))
+                {
+                    while (!reader.EndOfStream)
+                    {
+                        strings.Add(reader.ReadLine());
+                    }
+                }
+            }
+
+            return strings.ToArray();
+        }
+    }
+
+    /// <summary>
+    /// A null file pointer means not found. The default constructor always produces a not-found
+    /// result.
+    /// </summary>
+    public class SourceFilePackageSearchResult
+    {
+        public bool found
+        {
+            get
+            {
+                if (filePtr != IntPtr.Zero)
+                {
+                    return true;
+                }
+
+                return false;
+            }
+        }
+
+        BaseSourcePackageFile filePackage;
+        IntPtr filePtr = IntPtr.Zero;
+
+        public SourceFilePackageSearchResult()
+        {
+        }
+
+        public SourceFilePackageSearchResult(BaseSourcePackageFile filePackage, IntPtr filePtr)
+        {
+            this.filePtr = filePtr;
+            this.filePackage = filePackage;
+        }
+
+        public IntPtr GetFilePointer()
+        {
+            return filePtr;
+        }
+
+        public BaseSourcePackageFile GetFilePackage()
+        {
+            return filePackage;
+        }
+    }
+}
