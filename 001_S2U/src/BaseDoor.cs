@@ -29,14 +29,14 @@ public class BaseDoor : BaseToggle
 
     #region Keys
 
-    [DEFINE_KEYFIELD(FIELD_SOUNDLEVEL, "noise1")]
+    [DEFINE_KEYFIELD(FIELD_SOUNDNAME, "noise1")]
     string m_noiseMoving = "";
-    [DEFINE_KEYFIELD(FIELD_SOUNDLEVEL, "noise2")]
+    [DEFINE_KEYFIELD(FIELD_SOUNDNAME, "noise2")]
     string m_noiseArrived = "";
 
-    [DEFINE_KEYFIELD(FIELD_SOUNDLEVEL, "startclosesound")]
+    [DEFINE_KEYFIELD(FIELD_SOUNDNAME, "startclosesound")]
     string m_noiseMovingClosed = "";
-    [DEFINE_KEYFIELD(FIELD_SOUNDLEVEL, "closesound")]
+    [DEFINE_KEYFIELD(FIELD_SOUNDNAME, "closesound")]
     string m_noiseArrivedClosed = "";
 
     public locksound_t m_ls = new locksound_t();
@@ -79,8 +79,8 @@ public class BaseDoor : BaseToggle
         if (HasSpawnFlags(BaseDoorEnums.STARTS_LOCKED))
             m_bLocked = true;
         // The lock sounds sit in a nested object, so they are read by hand from their keys.
-        DEFINE_KEYFIELD_LAME(ref m_ls.sUnlockedSound, FIELD_SOUNDLEVEL, "unlocked_sound");
-        DEFINE_KEYFIELD_LAME(ref m_ls.sLockedSound, FIELD_SOUNDLEVEL, "locked_sound");
+        DEFINE_KEYFIELD_LAME(ref m_ls.sUnlockedSound, FIELD_SOUNDNAME, "unlocked_sound");
+        DEFINE_KEYFIELD_LAME(ref m_ls.sLockedSound, FIELD_SOUNDNAME, "locked_sound");
         PrepareDoorSoundComponent();
     }
     public override void Precache(string game, int bspVersion)
@@ -205,7 +205,7 @@ public class BaseDoor : BaseToggle
 
     #region Use
 
-    public override void Use(CBaseEntity pActivator = null, CBaseEntity pCaller = null, USE_TYPE useType = USE_TYPE.OnOff, float value = 0)
+    public override void Use(CBaseEntity pActivator = null, CBaseEntity pCaller = null, USE_TYPE useType = USE_TYPE.USE_TOGGLE, float value = 0)
     {
         // The base Use gets no activator or caller.
         base.Use(null, null);

@@ -1,11 +1,7 @@
 using System;
 using System.Globalization;
 using System.Security.Principal;
-using Animations;
 using FacePunch;
-using S2U.MapInternal.Entities;
-using S2U.MapSystem;
-using S2U.MapSystem.Runtime;
 using UnityEngine;
 using S2U;
 

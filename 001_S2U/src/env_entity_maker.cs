@@ -1,6 +1,5 @@
 using UnityEngine;
 using S2U;
-using S2U.MapSystem.Runtime;
 
 [LINK_ENTITY_TO_CLASS("env_entity_maker", typeof(env_entity_maker))]
 public class env_entity_maker : CBaseEntity {

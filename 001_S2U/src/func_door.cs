@@ -1,4 +1,3 @@
-using S2U.MapSystem;
 using UnityEngine;
 using S2U;
 

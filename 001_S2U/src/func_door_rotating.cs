@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using S2U.MapSystem;
 
 [S2U.LINK_ENTITY_TO_CLASS("func_door_rotating", typeof(func_door_rotating))]
 public class func_door_rotating : BaseDoor

@@ -30,7 +30,7 @@ public class func_rotating : CBaseEntity
     float	m_flMaxSpeed;
     [DEFINE_KEYFIELD(SourceFieldTypes.FIELD_FLOAT, "dmg")]
     float       m_flBlockDamage;
-    [DEFINE_KEYFIELD(SourceFieldTypes.FIELD_SOUNDPATH, "message")]
+    [DEFINE_KEYFIELD(SourceFieldTypes.FIELD_SOUNDNAME, "message")]
     string   m_NoiseRunning;
 
     bool		m_bReversed;	// Whether or not we are currently reversing our direction

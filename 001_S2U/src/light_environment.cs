@@ -1,6 +1,5 @@
 using UnityEngine;
 using S2U;
-using Animations;
 
 /// <summary>
 /// This class has no behaviour of its own beyond CBaseEntity.

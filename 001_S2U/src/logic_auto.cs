@@ -44,16 +44,16 @@ public class logic_auto : CBaseEntity
             // At most one load-type output follows OnMapSpawn; other load types add nothing.
             switch (SourceGlobalVars.mapLoadType)
             {
-                case MapLoadType.NEW_MAP:
+                case MapLoadType.MapLoad_NewGame:
                     m_OnNewGame.FireOutput(null, this);
                     break;
-                case MapLoadType.LOAD_GAME:
+                case MapLoadType.MapLoad_LoadGame:
                     m_OnLoadGame.FireOutput(null, this);
                     break;
-                case MapLoadType.CHANGE_LEVEL:
+                case MapLoadType.MapLoad_Transition:
                     m_OnMapTransition.FireOutput(null, this);
                     break;
-                case MapLoadType.COOP_TRANSITION:
+                case MapLoadType.MapLoad_Background:
                     m_OnBackgroundMap.FireOutput(null, this);
                     break;
                 default:

@@ -185,8 +185,10 @@ public class math_counter : CBaseEntity
     {
         base.Spawn();
 
-        // The value starts at zero and is then clamped; e.g. min 1, max 5 starts it at 1.
-        m_OutValue.Init(SourceFieldTypes.FIELD_FLOAT, 0);
+        // The value starts at startvalue, or zero without one, and is then clamped; e.g. min 1,
+        // max 5 starts it at 1.
+        if (m_OutValue.Get() == null)
+            m_OutValue.Init(SourceFieldTypes.FIELD_FLOAT, 0);
 
         // Reversed bounds are swapped so the range is ordered; e.g. min 8, max 2 becomes 2 to 8.
         if (m_flMin > m_flMax)

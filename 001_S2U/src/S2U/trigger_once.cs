@@ -24,7 +24,7 @@ namespace S2U
 			if(project == null)
 				return;
 
-			if(HasSpawnFlags(spawnflags.TRIGGER_ALLOW_PLAYERS) && project.isPlayer)
+			if(HasSpawnFlags(SF_TRIGGER_ALLOW_CLIENTS) && project.isPlayer)
 			{
 				CollEvent();
 			}

@@ -306,8 +306,8 @@ namespace VTFLibrary
             public uint GetFaceCount() { return x64.API_GetVTFFaceCount(filePointer); }
             public uint GetFrameCount() { return x64.API_GetVTFFrameCount(filePointer); }
 
-            public uint GetThumbnailWidth() { return x64.API_GetVTFWidth(filePointer); }
-            public uint GetThumbnailHeight() { return x64.API_GetVTFHeight(filePointer); }
+            public uint GetThumbnailWidth() { return x64.API_GetVTFThumbnailWidth(filePointer); }
+            public uint GetThumbnailHeight() { return x64.API_GetVTFThumbnailHeight(filePointer); }
 
             /// <summary>
             /// Returns the same array instance it was given, not a copy. Indexing x + y * w treats
@@ -328,6 +328,7 @@ namespace VTFLibrary
                     {
                         byte temp = tempFlip[x + y * w];
                         byte mirrored = tempFlip[x + (h - y - 1) * w];
+                        tempFlip[x + y * w] = mirrored; tempFlip[x + (h - y - 1) * w] = temp;
                     }
                 }
                 return tempFlip;
@@ -335,6 +336,7 @@ namespace VTFLibrary
 
             public void FlipImage(IntPtr rgba8888Data)
             {
+                x64.API_FlipImage(rgba8888Data, this.GetWidth(), this.GetHeight());
             }
 
             /// <summary>

@@ -369,7 +369,7 @@ namespace S2U
             }
         }
 
-        public virtual void AcceptInput(string inputName, CBaseEntity pActivator, CBaseEntity pCaller, variant_t Value, int outputID)
+        public virtual void AcceptInput(string inputName, CBaseEntity pActivator, CBaseEntity pCaller, variant_t Value = null, int outputID = 0)
         {
             SourceOutputElement it = new SourceOutputElement();
             it.input = inputName;

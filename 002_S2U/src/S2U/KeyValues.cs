@@ -92,7 +92,7 @@ namespace S2U
 
 		public KeyValues GetNext(){ return m_pPeer; }
 
-		public List<KeyValues> GetEverythingInKey()
+		public KeyValues[] GetEverythingInKey()
 		{
 			if(!isSubkey && !isMasterKey) return null;
 			List<KeyValues> keyValues = new List<KeyValues>();
@@ -102,7 +102,7 @@ namespace S2U
 				if(current.GetFirstSubKey() == null || current.GetFirstSubKey() != this) break;
 				keyValues.Add(current);
 			}
-			return keyValues;
+			return keyValues.ToArray();
 		}
 		public KeyValues GetFirstSubKey(){ return m_pSub; }
 

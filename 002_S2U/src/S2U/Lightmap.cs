@@ -29,7 +29,7 @@ namespace S2U
         public static float Engine_WorldLightDistanceFalloff(bspworldlight wl, ref Vector3 delta)
             {
             // Only point lights get a distance falloff here; every other light type returns zero.
-            if (wl.type != bspworldlight.world_light_type.emit_point)
+            if (wl.type != emittype_t.emit_point)
             {
                 return 0.0f;
             }

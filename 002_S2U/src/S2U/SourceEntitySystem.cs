@@ -141,9 +141,9 @@ namespace S2U
                 // Each call resumes after the previous match, so every entity with this targetname
                 // gets the input once. Names starting with '!' return null from the second call
                 // on, so they fire at most once.
-                while ((targetEntity = FindEntityByName(targetEntity, args.target)) != null)
+                while ((targetEntity = FindEntityByName(targetEntity, args.target, pCaller, pActivator, pCaller)) != null)
                 {
-                    targetEntity.FireInput(args, parameter);
+                    targetEntity.FireInput(args, parameter, pActivator, pCaller);
                 }
 
                 // Marked only after firing. Any copies of the same element that were already

@@ -198,4 +198,151 @@ namespace S2U
             return filePackage;
         }
     }
+
+    /// <summary>
+    /// Finds the game's files: in the mounted packages of the mod and game folders first, then on
+    /// disk in the mod folder, then in the game folder.
+    /// </summary>
+    public static class SourceFileSystem
+    {
+        public static bool initialized;
+        public static bool enablePackageSupport = true;
+        public static Dictionary<uint, BaseSourcePackageFile> mountedPackages = new Dictionary<uint, BaseSourcePackageFile>();
+
+        /// <summary>Mounts the *_dir.vpk packages of the mod and game folders under SourceConfiguration.path.</summary>
+        public static void Initialize()
+        {
+            initialized = true;
+            if (!enablePackageSupport)
+            {
+                return;
+            }
+
+            foreach (string folder in new[] { SourceConfiguration.mod, SourceConfiguration.game })
+            {
+                string dir = Path.Combine(SourceConfiguration.path, folder ?? "");
+                if (string.IsNullOrEmpty(folder) || !Directory.Exists(dir))
+                {
+                    continue;
+                }
+
+                string[] packages = Directory.GetFiles(dir, "*_dir.vpk");
+                Array.Sort(packages, StringComparer.Ordinal);
+                foreach (string package in packages)
+                {
+                    bool mounted = false;
+                    foreach (BaseSourcePackageFile file in mountedPackages.Values)
+                    {
+                        mounted |= file is SourcePackageFile pf && pf.packagePath == package;
+                    }
+
+                    if (!mounted)
+                    {
+                        new SourcePackageFile { packagePath = package }.Mount();
+                    }
+                }
+
+                if (SourceConfiguration.mod == SourceConfiguration.game)
+                {
+                    break;
+                }
+            }
+        }
+
+        public static SourceFilePackageSearchResult SearchFilePackage(string fileName)
+        {
+            foreach (BaseSourcePackageFile package in mountedPackages.Values)
+            {
+                IntPtr file = package.GetFilePtr(fileName);
+                if (file != IntPtr.Zero)
+                {
+                    return new SourceFilePackageSearchResult(package, file);
+                }
+            }
+
+            return new SourceFilePackageSearchResult();
+        }
+
+        /// <summary>The full path of the file in the mod folder, else in the game folder, else null.</summary>
+        public static string SearchFileOS(string fileName)
+        {
+            foreach (string folder in new[] { SourceConfiguration.mod, SourceConfiguration.game })
+            {
+                if (string.IsNullOrEmpty(folder))
+                {
+                    continue;
+                }
+
+                string path = Path.Combine(SourceConfiguration.path, folder, fileName);
+                if (File.Exists(path))
+                {
+                    return path;
+                }
+            }
+
+            return null;
+        }
+
+        public static bool FileExists(string fileName)
+        {
+            return !string.IsNullOrEmpty(fileName) && new SourceFileSearch(fileName).fileFound;
+        }
+
+        /// <summary>The model of this name, or null when it is found nowhere.</summary>
+        public static SourceStudioModel GetModel(string modelName)
+        {
+            if (!FileExists(modelName))
+            {
+                return null;
+            }
+
+            SourceStudioModel model = new SourceStudioModel();
+            return model.Load(modelName) ? model : null;
+        }
+
+        public static Material GetMaterial(string materialName)
+        {
+            throw new NotImplementedException("[Textures]");
+        }
+    }
+
+    public static class S2UCrossPlatform
+    {
+        /// <summary>Platforms with no game folder on disk: they have only packages and bundled files.</summary>
+        public static bool IsVPKPlatform()
+        {
+            switch (Application.platform)
+            {
+                case RuntimePlatform.Android:
+                case RuntimePlatform.IPhonePlayer:
+                case RuntimePlatform.WebGLPlayer:
+                case RuntimePlatform.Switch:
+                case RuntimePlatform.PS4:
+                case RuntimePlatform.XboxOne:
+                    return true;
+                default:
+                    return false;
+            }
+        }
+    }
+
+    /// <summary>The text files bundled at build time that stand in for the disk on platforms that only have packages.</summary>
+    public class S2UCrossPlatformInfo : MonoBehaviour
+    {
+        public static S2UCrossPlatformInfo inst;
+
+        public List<string> filePaths = new List<string>();
+        public List<TextAsset> files = new List<TextAsset>();
+
+        private void Awake()
+        {
+            inst = this;
+        }
+
+        public TextAsset GetFile(string fileName)
+        {
+            int index = filePaths.FindIndex(p => string.Equals(p, fileName, StringComparison.OrdinalIgnoreCase));
+            return index == -1 ? null : files[index];
+        }
+    }
 }

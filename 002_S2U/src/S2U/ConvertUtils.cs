@@ -1,0 +1,114 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using UnityEngine;
+
+namespace S2U
+{
+    public static class ConvertUtils
+    {
+        /// <summary>
+        /// "x y z" as a vector. Converted, a map position (x forward, y left, z up, in units)
+        /// becomes engine axes (x right, y up, z forward) in metres; unconverted, the three numbers
+        /// stay as they are, as angles need.
+        /// </summary>
+        public static Vector3 StringToVector(string s, bool convert = true)
+        {
+            string[] parts = s.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            float x = ToFloat(parts[0]), y = ToFloat(parts[1]), z = ToFloat(parts[2]);
+            if (!convert)
+            {
+                return new Vector3(x, y, z);
+            }
+
+            return new Vector3(-y, z, x) * SourceConfiguration.worldScale;
+        }
+
+        /// <summary>"r g b" bytes as a colour of the given alpha.</summary>
+        public static Color32 stringToColor(string s, byte alpha)
+        {
+            string[] parts = s.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            return new Color32(Convert.ToByte(parts[0], CultureInfo.InvariantCulture), Convert.ToByte(parts[1], CultureInfo.InvariantCulture), Convert.ToByte(parts[2], CultureInfo.InvariantCulture), alpha);
+        }
+
+        public static bool StringEquals(string a, string b)
+        {
+            return string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
+        }
+
+        public static float ToFloat(string s)
+        {
+            return Convert.ToSingle(s, CultureInfo.InvariantCulture);
+        }
+
+        public static Texture2D rotateTexture(Texture2D tex, bool clockwise)
+        {
+            throw new NotImplementedException("[Textures]");
+        }
+    }
+
+    public static class MathUtils
+    {
+        const float BULLET_MASS_GRAINS_TO_KG = 0.0000647989f;
+        const float BULLET_IMPULSE_EXAGGERATION = 3.5f;
+
+        /// <summary>The push of a bullet of this many grains at this many feet a second.</summary>
+        public static float BULLET_IMPULSE(float grains, float ftpersec)
+        {
+            return ftpersec * 12f * grains * BULLET_MASS_GRAINS_TO_KG * BULLET_IMPULSE_EXAGGERATION;
+        }
+
+        /// <summary>1 over the squared length, never more than 1.</summary>
+        public static float InvRSquared(Vector3 v)
+        {
+            return 1f / Mathf.Max(1f, Vector3.Dot(v, v));
+        }
+
+        /// <summary>Moves an angle in degrees toward a target by at most step, the short way round.</summary>
+        public static float MoveToValueEuler(float current, float target, float step)
+        {
+            float delta = Mathf.Repeat(target - current + 180f, 360f) - 180f;
+            if (Mathf.Abs(delta) <= step)
+            {
+                return target;
+            }
+
+            return current + Mathf.Sign(delta) * step;
+        }
+
+        /// <summary>Map units a second as metres a second.</summary>
+        public static float SourceUnitsToMS(int units)
+        {
+            return units * SourceEngine.sourceUnit;
+        }
+    }
+
+    public static class SourceUtil
+    {
+        /// <summary>An empty sound name takes the default.</summary>
+        public static void ValidateSoundName(ref string name, string defaultName)
+        {
+            if (string.IsNullOrEmpty(name))
+            {
+                name = defaultName;
+            }
+        }
+    }
+
+    public static class SourceGraphics
+    {
+        public static FilterMode textureFilterMode = FilterMode.Bilinear;
+        /// <summary>Textures the framework has loaded; the filter mode applies to them and to those it will load.</summary>
+        public static readonly List<Texture2D> loadedTextures = new List<Texture2D>();
+
+        public static void SetTextureFilterMode(FilterMode mode)
+        {
+            textureFilterMode = mode;
+            loadedTextures.RemoveAll(t => t == null);
+            foreach (Texture2D texture in loadedTextures)
+            {
+                texture.filterMode = mode;
+            }
+        }
+    }
+}

@@ -1,0 +1,97 @@
+// Plain stand-in for the outside model importer (FacePunch's mesh baker and the studio model reader):
+// a full model importer would outgrow every caller, so this reads the model file's header (name and
+// hull bounds) and gives the parent a box mesh of those bounds.
+using System;
+using System.IO;
+using System.Text;
+using UnityEngine;
+
+namespace FacePunch
+{
+}
+
+namespace FacePunch.MeshBaker
+{
+    /// <summary>What an instanced model is made of.</summary>
+    public class ModelComponents
+    {
+        public GameObject gameObject;
+        public MeshFilter meshFilter;
+        public MeshRenderer meshRenderer;
+        public Collider collider;
+    }
+}
+
+namespace S2U
+{
+    using FacePunch.MeshBaker;
+
+    public class SourceStudioModel
+    {
+        public string name = "";
+        public string fileName = "";
+        public Vector3 hullMin, hullMax;
+        public bool loaded;
+
+        /// <summary>Reads the header of models/....mdl through the file system: its name and hull bounds.</summary>
+        public bool Load(string modelName)
+        {
+            fileName = modelName;
+            byte[] bytes = new SourceFileSearch(modelName).GetFileBytes();
+            if (bytes == null || bytes.Length < 128 || Encoding.ASCII.GetString(bytes, 0, 4) != "IDST")
+            {
+                S2UDebugging.Write("Couldn't read model " + modelName, 2);
+                return loaded = false;
+            }
+
+            using (var reader = new BinaryReader(new MemoryStream(bytes)))
+            {
+                reader.BaseStream.Position = 12;
+                name = Encoding.ASCII.GetString(reader.ReadBytes(64)).TrimEnd('\0');
+                reader.BaseStream.Position = 104;
+                hullMin = ReadVector(reader);
+                hullMax = ReadVector(reader);
+            }
+
+            return loaded = true;
+        }
+
+        static Vector3 ReadVector(BinaryReader reader)
+        {
+            float x = reader.ReadSingle(), y = reader.ReadSingle(), z = reader.ReadSingle();
+            return new Vector3(-y, z, x) * SourceConfiguration.worldScale;
+        }
+
+        /// <summary>A child of the parent with a box mesh of the hull bounds; with colliders, a box collider of them too.</summary>
+        public ModelComponents GetInstance(GameObject parent, bool generateColliders = false)
+        {
+            var model = new GameObject(string.IsNullOrEmpty(name) ? fileName : Path.GetFileName(name));
+            model.transform.SetParent(parent.transform, false);
+
+            Vector3 min = Vector3.Min(hullMin, hullMax), max = Vector3.Max(hullMin, hullMax);
+            var mesh = new Mesh { name = model.name };
+            mesh.vertices = new Vector3[8];
+            for (int i = 0; i < 8; i++)
+            {
+                mesh.vertices[i] = new Vector3((i & 1) == 0 ? min.x : max.x, (i & 2) == 0 ? min.y : max.y, (i & 4) == 0 ? min.z : max.z);
+            }
+
+            mesh.triangles = new[] { 0, 2, 1, 1, 2, 3, 4, 5, 6, 5, 7, 6, 0, 1, 4, 1, 5, 4, 2, 6, 3, 3, 6, 7, 0, 4, 2, 2, 4, 6, 1, 3, 5, 3, 7, 5 };
+            mesh.RecalculateBounds();
+
+            var components = new ModelComponents { gameObject = model };
+            components.meshFilter = model.AddComponent<MeshFilter>();
+            components.meshFilter.sharedMesh = mesh;
+            components.meshRenderer = model.AddComponent<MeshRenderer>();
+            if (generateColliders)
+            {
+                BoxCollider box = model.AddComponent<BoxCollider>();
+                box.center = mesh.bounds.center;
+                box.size = mesh.bounds.size;
+                components.collider = box;
+            }
+
+            return components;
+        }
+    }
+}
