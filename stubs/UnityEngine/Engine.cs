@@ -369,6 +369,15 @@ namespace UnityEngine
             return null;
         }
 
+        /// <summary>An object by name or "a/b/c" path, active or not, as the editor's hierarchy finds it.</summary>
+        public static GameObject FindAny(string path)
+        {
+            string[] parts = path.Trim('/').Split('/');
+            if (parts.Length == 1)
+                return objects.FirstOrDefault(o => o.name == path && !o.isPrefab && !o.destroyed);
+            return Roots().Where(r => r.name == parts[0]).Select(r => r.transform.Find(string.Join("/", parts.Skip(1)))).FirstOrDefault(t => t != null)?.gameObject;
+        }
+
         internal static IEnumerable<Object> FindObjects(Type t)
         {
             if (typeof(GameObject).IsAssignableFrom(t)) return objects.Where(o => !o.isPrefab && o.activeInHierarchy).Cast<Object>().ToArray();

@@ -66,18 +66,22 @@ namespace UnityEngine
     /// <summary>
     /// Keeps the state that Play set and its parameters. Each state may have a length and animation
     /// events (method name and time) that the host lists; an event is sent to the object's scripts
-    /// when play time passes it, and the state ends at its length.
+    /// when play time passes it, and the state ends at its length. The states and the default state
+    /// (played when the animator is enabled) belong to its controller, which copies share.
     /// </summary>
     public class Animator : Behaviour
     {
         public class StateInfo { public float length = 1f; public readonly List<(float time, string method, object arg)> events = new List<(float, string, object)>(); }
-        public readonly Dictionary<string, StateInfo> states = new Dictionary<string, StateInfo>();
+        public Dictionary<string, StateInfo> states => Controller().states;
+        public string defaultState { get => Controller().defaultState; set => Controller().defaultState = value; }
         readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
         public string currentState { get; private set; } = "";
         public float speed = 1f;
         public bool applyRootMotion;
         public RuntimeAnimatorController runtimeAnimatorController;
         float stateTime, firedUpTo;
+        RuntimeAnimatorController Controller() => runtimeAnimatorController ?? (runtimeAnimatorController = new RuntimeAnimatorController());
+        void OnEnable() { if (defaultState != "") Play(defaultState); }
         public static int StringToHash(string name) { unchecked { int h = 23; foreach (char c in name) h = h * 31 + c; return h; } }
 
         public void Play(string stateName, int layer = -1, float normalizedTime = 0f)
@@ -119,7 +123,11 @@ namespace UnityEngine
                 if (currentState == state && e.time > from && e.time <= to) SendMessage(e.method, e.arg);
         }
     }
-    public class RuntimeAnimatorController : Object { }
+    public class RuntimeAnimatorController : Object
+    {
+        public readonly Dictionary<string, Animator.StateInfo> states = new Dictionary<string, Animator.StateInfo>();
+        public string defaultState = "";
+    }
 
     public class ParticleSystem : Component
     {
