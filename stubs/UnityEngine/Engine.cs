@@ -277,13 +277,15 @@ namespace UnityEngine
             foreach (Coroutine co in coroutines.ToArray())
             {
                 if (co.stopped || co.done || co.owner == null) { coroutines.Remove(co); continue; }
-                if (Ready(co, endOfFrame)) Advance(co);
+                // A yield resumes on a later frame than the one it was made in, except end of frame.
+                if ((endOfFrame || co.advancedFrame != Time.frameCount) && Ready(co, endOfFrame)) Advance(co);
             }
             coroutines.RemoveAll(c => c.done || c.stopped);
         }
 
         static void Advance(Coroutine co)
         {
+            co.advancedFrame = Time.frameCount;
             while (co.stack.Count > 0 && !co.stopped)
             {
                 if (co.owner == null) { co.stopped = true; return; }

@@ -237,6 +237,7 @@ namespace UnityEngine
         internal IEnumerator root;
         internal object waitingOn;
         internal float resumeAt;
+        internal int advancedFrame;
         internal bool done, stopped;
     }
     public class AsyncOperation : YieldInstruction
