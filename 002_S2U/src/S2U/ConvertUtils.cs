@@ -41,9 +41,36 @@ namespace S2U
             return Convert.ToSingle(s, CultureInfo.InvariantCulture);
         }
 
+        /// <summary>A copy of the texture turned a quarter turn (clockwise as seen), or null for null.</summary>
         public static Texture2D rotateTexture(Texture2D tex, bool clockwise)
         {
-            throw new NotImplementedException("[Textures]");
+            if (tex == null)
+            {
+                return null;
+            }
+
+            int w = tex.width, h = tex.height;
+            Color32[] source = tex.GetPixels32();
+            Color32[] rotated = new Color32[source.Length];
+            for (int y = 0; y < h; y++)
+            {
+                for (int x = 0; x < w; x++)
+                {
+                    // Row 0 is the bottom; the copy is h wide and w high.
+                    int nx = clockwise ? y : h - 1 - y;
+                    int ny = clockwise ? w - 1 - x : x;
+                    rotated[ny * h + nx] = source[y * w + x];
+                }
+            }
+
+            Texture2D result = new Texture2D(h, w, TextureFormat.RGBA32, false);
+            result.name = tex.name;
+            result.SetPixels32(rotated);
+            result.Apply();
+            result.wrapMode = tex.wrapMode;
+            result.filterMode = tex.filterMode;
+            SourceGraphics.loadedTextures.Add(result);
+            return result;
         }
     }
 

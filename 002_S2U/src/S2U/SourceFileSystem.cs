@@ -300,9 +300,41 @@ namespace S2U
             return model.Load(modelName) ? model : null;
         }
 
+        /// <summary>
+        /// The material of a VMT file under the materials folder (".vmt" added when missing), or
+        /// null when it is found nowhere: the shader of its first key's name, and its $basetexture
+        /// as the main texture.
+        /// </summary>
         public static Material GetMaterial(string materialName)
         {
-            throw new NotImplementedException("[Textures]");
+            if (!materialName.EndsWith(".vmt", StringComparison.OrdinalIgnoreCase))
+            {
+                materialName += ".vmt";
+            }
+
+            SourceFileSearch search = new SourceFileSearch("materials/" + materialName);
+            if (!search.fileFound)
+            {
+                return null;
+            }
+
+            KeyValues shader = SourceKeyValuesLoader.Load(search.GetFileBytes());
+            if (shader == null)
+            {
+                return null;
+            }
+
+            Material material = new Material(Shader.Find(shader.GetName()));
+            material.name = Path.GetFileNameWithoutExtension(materialName);
+            foreach (KeyValues key in shader.GetEverythingInKey())
+            {
+                if (ConvertUtils.StringEquals(key.GetName(), "$basetexture"))
+                {
+                    material.mainTexture = VTFLoader.LoadFile(key.GetString().Replace('\\', '/') + ".vtf");
+                }
+            }
+
+            return material;
         }
     }
 
