@@ -240,10 +240,11 @@ public class BaseDoor : BaseToggle
         }
         if (teehee)
         {
-            // A locked door only fires OnLockedUse and does not move.
+            // A locked door only fires OnLockedUse, plays its locked sound and does not move.
             if (m_bLocked == true)
             {
                 m_OnLockedUse.FireOutput(pActivator, pCaller); //door is locked!
+                PlayLockSounds(this, ref m_ls, true, false);
                 return;
             }
             DoorActivate();

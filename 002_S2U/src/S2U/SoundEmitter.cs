@@ -85,6 +85,7 @@ namespace S2U
             }
         }
 
+        [RuntimeInitializeOnLoadMethod]
         private static void Init()
         {
             _inst = new GameObject("SourceAudio").AddComponent<SourceAudio>();
