@@ -129,12 +129,11 @@ namespace S2U
             }
         }
         /// <summary>
-        /// Factor scales the shaken origin as a whole, not just the offset, so any factor other
-        /// than 1 also scales the original position.
+        /// Factor scales only the shake's offset and angle, not the original position.
         /// </summary>
         public override void ApplyShake(ref Vector3 origin, ref Vector3 angles, float factor)
         {
-            origin = (origin + m_vecShakeAppliedOffset) * factor;
+            origin += m_vecShakeAppliedOffset * factor;
             angles.x += (m_flShakeAppliedAngle * factor);
         }
         

@@ -245,7 +245,7 @@ namespace S2U
             }
 
             int value;
-            return int.TryParse(ammoTypes[index].maxCarry, out value) ? value : Ammo.INFINITE_AMMO;
+            return int.TryParse(ammoTypes[index].maxCarry, out value) ? value : int.MaxValue;
         }
     }
 }
