@@ -50,7 +50,11 @@ public static class HLLib
     static readonly Dictionary<IntPtr, Item> items = new Dictionary<IntPtr, Item>();
     static uint nextPackageId;
     static long nextItemHandle = 1;
-    static uint bound = NoPackage;
+    // The bound package of each thread (stored as id + 1, so a new thread starts with none): the
+    // package finalizers bind, close and delete on the finalizer thread without unbinding the
+    // package that the game's own thread is using.
+    [ThreadStatic] static uint boundSlot;
+    static uint bound { get => boundSlot - 1; set => boundSlot = value + 1; }
     static string lastError = "";
 
     public static bool initialized { get; private set; }

@@ -30,14 +30,15 @@ namespace S2U
                 return null;
             }
 
-            List<string> tokens = Tokenize(Encoding.UTF8.GetString(bytes));
+            List<bool> quoted = new List<bool>();
+            List<string> tokens = Tokenize(Encoding.UTF8.GetString(bytes), quoted);
             KeyValues first = null, last = null;
             Stack<KeyValues> blocks = new Stack<KeyValues>();
 
             for (int i = 0; i < tokens.Count; i++)
             {
                 string token = tokens[i];
-                if (token == "}")
+                if (token == "}" && !quoted[i])
                 {
                     if (blocks.Count > 0)
                     {
@@ -46,20 +47,21 @@ namespace S2U
                     continue;
                 }
 
-                if (token == "{" || IsConditional(token))
+                if (token == "{" && !quoted[i])
                 {
                     continue;
                 }
 
                 string next = i + 1 < tokens.Count ? tokens[i + 1] : null;
+                bool nextBrace = next != null && !quoted[i + 1] && (next == "{" || next == "}");
                 KeyValues entry;
-                if (next == "{")
+                if (nextBrace && next == "{")
                 {
                     entry = new KeyValues(token, null);
                     entry.isSubkey = true;
                     i++;
                 }
-                else if (next == null || next == "}")
+                else if (next == null || nextBrace)
                 {
                     // A key with no value at the end of a block or the file is dropped.
                     continue;
@@ -101,9 +103,10 @@ namespace S2U
         }
 
         // Quoted tokens keep everything up to the closing quote (\" and \\ escapes are read);
-        // bare tokens end at white space, a quote or a brace. Quoted braces are returned quoted,
-        // so they are never taken for a block.
-        static List<string> Tokenize(string text)
+        // bare tokens end at white space, a quote or a brace; bare platform conditions are left
+        // out. Each token's entry in quoted tells whether it was quoted, so a quoted brace is
+        // never taken for a block.
+        static List<string> Tokenize(string text, List<bool> quoted)
         {
             List<string> tokens = new List<string>();
             int i = 0;
@@ -124,6 +127,7 @@ namespace S2U
                 else if (c == '{' || c == '}')
                 {
                     tokens.Add(c.ToString());
+                    quoted.Add(false);
                     i++;
                 }
                 else if (c == '"')
@@ -140,8 +144,8 @@ namespace S2U
                         i++;
                     }
                     i++;
-                    string quoted = sb.ToString();
-                    tokens.Add(quoted == "{" || quoted == "}" ? " " + quoted : quoted);
+                    tokens.Add(sb.ToString());
+                    quoted.Add(true);
                 }
                 else
                 {
@@ -150,7 +154,12 @@ namespace S2U
                     {
                         i++;
                     }
-                    tokens.Add(text.Substring(start, i - start));
+                    string bare = text.Substring(start, i - start);
+                    if (!IsConditional(bare))
+                    {
+                        tokens.Add(bare);
+                        quoted.Add(false);
+                    }
                 }
             }
 
