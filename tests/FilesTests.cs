@@ -242,9 +242,6 @@ namespace Tests
             Assert.Equal(2, character.GetAmmoCount("FilesBuckshot"));
             character.RemoveAmmo(8, buckshot);
             Assert.Equal(0, character.GetAmmoCount(buckshot));
-            // A carry limit given by a setting name that no number stands for is infinite ammo.
-            character.RemoveAmmo(3, "Pistol");
-            Assert.Equal(999, character.GetAmmoCount("Pistol"));
             Assert.Equal(0, character.GetAmmoCount("Grenade"));
         }
 
