@@ -39,10 +39,6 @@ namespace Tests
                 SourceAudio.m_soundScripts.Clear();
             }
             Scene0.Play(folder, "amongolo");
-            // The map loader's entities, from the map's own key lists.
-            SourceMap.currentMap = new SourceMap("amongolo");
-            foreach (string[] entity in GameFolder.Entities.Where(e => e[0] != "model"))
-                SourceEntityLoader.Load(entity.ToList(), false);
         }
 
         static void Fire(string target, string input, string value = null)
@@ -58,6 +54,29 @@ namespace Tests
             Play();
             Engine.Run(3.6f);
             Player.transform.position = new Vector3(4, 1, 9);
+        }
+
+        [Fact]
+        public void TheMapsTriggersRunTheGameInputs()
+        {
+            Play();
+            Engine.Run(3.6f);
+            Program.Command("axis Vertical 1");
+            Engine.Run(1.3f);
+            Program.Command("axis Vertical 0");
+            Assert.True(GameManager.creepyTVSequence);
+            Assert.False(Gun.enabled);
+            Engine.Run(6.7f);
+            Assert.NotNull(Object.FindObjectOfType<Amogal>());
+            Assert.True(AmongoloUI.inst.runText.enabled && Gun.enabled);
+            Assert.True(Find("escapemusic").GetComponent<AudioSource>().isPlaying);
+
+            Program.Command("axis Vertical 1");
+            Engine.Run(4.4f);
+            Assert.Empty(Object.FindObjectsOfType<Zombie>());
+            Assert.Null(Object.FindObjectOfType<Amogal>());
+            Assert.False(AmongoloUI.inst.runText.enabled || Find("escapemusic").GetComponent<AudioSource>().isPlaying);
+            Assert.Equal("a_idle_to_lowered", Gun.wepAnimator.currentState);
         }
 
         [Fact]
@@ -124,7 +143,7 @@ namespace Tests
             Assert.True(Player.GetComponent<FirstPersonController>().enabled);
             Assert.True(Zombie1.transform.position.z < 12.5f);
             Amogal amogal = Object.FindObjectOfType<Amogal>();
-            Assert.Equal(new Vector3(0, 0, 400 * 0.0254f), amogal.transform.position);
+            Assert.Equal(new Vector3(0, 0, -120 * 0.0254f), amogal.transform.position);
             Assert.Equal(180f, amogal.transform.eulerAngles.y, 2);
         }
 
@@ -322,9 +341,9 @@ namespace Tests
             Amogal amogal = Object.FindObjectOfType<Amogal>();
             Assert.Contains("[audio] EMITTER_CHAN_STATIC plays amongolo/amogal_angry.wav (3.00 s, loop, volume 1.00)", World.audio);
             Assert.False(Amogal.mobile);
-            Assert.Equal(400 * 0.0254f, amogal.transform.position.z, 3);
+            Assert.Equal(-120 * 0.0254f, amogal.transform.position.z, 3);
             Engine.Run(1f);
-            Assert.True(Amogal.mobile && amogal.transform.position.z < 9.5f);
+            Assert.True(Amogal.mobile && amogal.transform.position.z > -2.5f);
             Engine.Run(3f);
             Assert.Null(Player);
             Object.Destroy(amogal.gameObject);

@@ -149,7 +149,7 @@ namespace Amongolo
             new[] { "classname", "worldspawn", "skyname", "sky_amongolo", "mapversion", "1", "hammerid", "1" },
             new[] { "classname", "info_player_start", "origin", "0 0 40", "angles", "0 90 0", "spawnflags", "1", "hammerid", "2" },
             new[] { "classname", "amon_gamemanager", "targetname", "gm", "origin", "0 0 0", "hammerid", "3" },
-            new[] { "classname", "info_target", "targetname", "amogalnode", "origin", "400 0 0", "hammerid", "4" },
+            new[] { "classname", "info_target", "targetname", "amogalnode", "origin", "-120 0 0", "hammerid", "4" },
             new[] { "classname", "logic_auto", "spawnflags", "1", "origin", "0 0 16", "hammerid", "5", "OnMapSpawn", "gm,AdjustAmbientLight,,0,-1" },
             new[] { "model", "*1", "classname", "trigger_once", "targetname", "trig_tv", "spawnflags", "1", "hammerid", "6",
                 "OnTrigger", "gm,StartCreepyTVSequence,,0,-1", "OnTrigger", "!player,DisableWeapon,,0,-1",

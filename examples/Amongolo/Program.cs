@@ -159,7 +159,7 @@ namespace Amongolo
 
         static bool Shown(FieldInfo f, bool debug) =>
             !f.Name.Contains('<') && Simple(f.FieldType) &&
-            (debug || ((f.IsPublic || f.GetCustomAttribute<SerializeField>() != null) && f.GetCustomAttribute<HideInInspector>() == null));
+            (debug || ((f.IsPublic || f.GetCustomAttribute<SerializeField>() != null) && !f.IsInitOnly && f.GetCustomAttribute<HideInInspector>() == null));
 
         static bool Simple(Type t) => !typeof(Delegate).IsAssignableFrom(t) && !typeof(IDictionary).IsAssignableFrom(t);
 

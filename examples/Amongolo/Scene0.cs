@@ -213,6 +213,11 @@ namespace Amongolo
 
         static void State(Animator animator, string name, float length, params (float time, string method, object arg)[] events)
         {
+            if (animator.runtimeAnimatorController == null)
+            {
+                animator.runtimeAnimatorController = new RuntimeAnimatorController { name = animator.name.TrimEnd('1', '2', '3') };
+            }
+
             var state = new Animator.StateInfo { length = length };
             state.events.AddRange(events);
             animator.states[name] = state;
