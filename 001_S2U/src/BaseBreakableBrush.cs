@@ -31,7 +31,7 @@ public class BaseBreakableBrush : BaseBreakable
     /// <summary>
     /// How much health does this breakable have?
     /// </summary>
-    [DEFINE_KEYFIELD(FIELD_FLOAT, "health")]
+    [DEFINE_KEYFIELD(FIELD_INTEGER, "health")]
     public int m_health;
 
     /// <summary>
@@ -77,7 +77,7 @@ public class BaseBreakableBrush : BaseBreakable
         m_maximumHealth = m_health;
     }
     /// <summary>
-    /// This override does not call the base, so OnHealthChanged is not fired from here.
+    /// The health is capped first; the base then stores it and fires OnHealthChanged.
     /// </summary>
     public override void SetHealth(int targetHealth)
     {
@@ -86,6 +86,7 @@ public class BaseBreakableBrush : BaseBreakable
             health = m_maximumHealth;
         else
             health = targetHealth; //get target health instead.
+        base.SetHealth((int)health);
 
         // Break fires each time health is set to zero or below, not just the first time.
         if (health <= 0)

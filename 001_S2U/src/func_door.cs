@@ -1,6 +1,7 @@
 using UnityEngine;
 using S2U;
 
+[LINK_ENTITY_TO_CLASS("func_door", typeof(func_door))]
 public class func_door : CBaseEntity
 {
 	public Vector3 m_vecMoveDir	= Vector3.zero;

@@ -23,7 +23,7 @@ public class func_rotating : CBaseEntity
 
     float	m_flFanFriction;
     float	m_flAttenuation;
-    float	m_flVolume;
+    float	m_flVolume = 1.0f;
     float	m_flTargetSpeed;
 
     [DEFINE_KEYFIELD(SourceFieldTypes.FIELD_FLOAT, "maxspeed")]
@@ -41,7 +41,6 @@ public class func_rotating : CBaseEntity
 
     public override void Spawn() {
         base.Spawn();
-        m_flVolume = 1.0f;
 
         // The small, medium and large radius flags are checked in that order; with none set the
         // attenuation is 0.8.

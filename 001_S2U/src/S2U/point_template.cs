@@ -29,9 +29,9 @@ namespace S2U
 
 			for(int i = 0; i < m_iszTemplateEntityNames.Length; i++)
 			{
-				// Key names are zero-padded below 9, so index 0 reads "Template00" and index 9
-				// reads "Template9".
-				m_iszTemplateEntityNames[i] = GetKeyValue("Template" + (i < 9 ? "0" : "") + i.ToString());
+				// Key names are zero-padded below 10, so index 0 reads "Template01" and index 15
+				// reads "Template16".
+				m_iszTemplateEntityNames[i] = GetKeyValue("Template" + (i < 9 ? "0" : "") + (i + 1).ToString());
 				if(m_iszTemplateEntityNames[i] != "")
 				{
 					CBaseEntity pEntity = null;
@@ -39,6 +39,9 @@ namespace S2U
 					// several copies; an empty slot is skipped.
 					while((pEntity = SourceEntitySystem.FindEntityByName(pEntity, m_iszTemplateEntityNames[i])) != null)
 					{
+						// A copy made here registers under the same name; it is not a template.
+						if(m_hTemplateEntities.Contains(pEntity))
+							continue;
 						GameObject hNew = GameObject.Instantiate(pEntity.gameObject);
 						// The stored copy stays inactive and only serves as the source for
 						// CreateInstance.

@@ -139,12 +139,13 @@ namespace S2U
 				HurtEntity(pOther, m_flDamage * 0.5f);
 			}
 
+			// The base still finds the entity touching, so the end-touch outputs fire.
+			base.EndTouch(pOther);
+
 			if(m_hTouchingEntities.Contains(pOther))
 			{
 				m_hTouchingEntities.Remove(pOther);
 			}
-
-			base.EndTouch(pOther);
 		}
 
 		int HurtAllTouchers(float dt)

@@ -455,7 +455,8 @@ namespace S2U
 
             if (!entityOutputs.ContainsKey(outputSettings[0]) && outputSettings[0] != "")
             {
-                entityOutputs.Add(outputSettings[0], new SourceOutput());
+                // An output the entity declares is the one its field holds, so the field fires it.
+                entityOutputs.Add(outputSettings[0], linkedEntityOutputs.ContainsKey(outputSettings[0]) ? (SourceOutput)linkedEntityOutputs[outputSettings[0]][0].GetValue(this) : new SourceOutput());
             }
 
             if (outputSettings[0] == "")

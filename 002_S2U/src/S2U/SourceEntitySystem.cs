@@ -353,9 +353,9 @@ namespace S2U
         /// </summary>
         static void DoSourceEntityReflection(Type sourceType)
         {
-            // This matches the attribute's classType, not sourceType itself. A subclass that
-            // inherits the attribute is still reflected.
-            if (registeredEntities.ContainsValue(sourceType))
+            // A type reflected before is skipped. A class whose subclass inherited its link and
+            // came first is still reflected.
+            if (entKeyFields.ContainsKey(sourceType))
             {
                 return;
             }
