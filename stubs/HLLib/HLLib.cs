@@ -1,5 +1,5 @@
 // Own code replacing the outside HLLib package library (a wrapper of a native library): it reads
-// Valve VPK directory packages (*_dir.vpk, header versions 1 and 2, with their name_NNN.vpk
+// VPK directory packages (*_dir.vpk, header versions 1 and 2, with their name_NNN.vpk
 // archives) in managed code, behind the same global static API the project calls.
 using System;
 using System.Collections.Generic;
