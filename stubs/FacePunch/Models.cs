@@ -58,8 +58,7 @@ namespace S2U
 
         static Vector3 ReadVector(BinaryReader reader)
         {
-            float x = reader.ReadSingle(), y = reader.ReadSingle(), z = reader.ReadSingle();
-            return new Vector3(-y, z, x) * SourceConfiguration.worldScale;
+            return ConvertUtils.MapToEngine(reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle());
         }
 
         /// <summary>A child of the parent with a box mesh of the hull bounds; with colliders, a box collider of them too.</summary>

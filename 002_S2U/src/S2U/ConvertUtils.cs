@@ -21,6 +21,12 @@ namespace S2U
                 return new Vector3(x, y, z);
             }
 
+            return MapToEngine(x, y, z);
+        }
+
+        /// <summary>A map position (x forward, y left, z up, in units) in engine axes (x right, y up, z forward) and metres.</summary>
+        public static Vector3 MapToEngine(float x, float y, float z)
+        {
             return new Vector3(-y, z, x) * SourceConfiguration.worldScale;
         }
 

@@ -100,11 +100,10 @@ namespace S2U
             return map.header.lumps[lump];
         }
 
-        /// <summary>A map position converted as ConvertUtils.StringToVector converts one.</summary>
+        /// <summary>A map position in engine axes and metres.</summary>
         Vector3 ReadVector()
         {
-            float x = reader.ReadSingle(), y = reader.ReadSingle(), z = reader.ReadSingle();
-            return new Vector3(-y, z, x) * SourceConfiguration.worldScale;
+            return ConvertUtils.MapToEngine(reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle());
         }
 
         /// <summary>
