@@ -358,26 +358,23 @@ namespace UnityEngine
         // ---- finding ----
         internal static IEnumerable<GameObject> Roots() => objects.Where(o => !o.destroyed && !o.isPrefab && o.transform.parent == null).ToArray();
 
-        internal static GameObject Find(string path)
+        internal static GameObject Find(string path) => Find(path, false);
+
+        /// <summary>An object by name or "a/b/c" path, active or not, as the editor's hierarchy finds it.</summary>
+        public static GameObject FindAny(string path) => Find(path, true);
+
+        static GameObject Find(string path, bool includeInactive)
         {
+            bool Found(GameObject o) => includeInactive ? !o.destroyed : o.activeInHierarchy;
             string[] parts = path.Trim('/').Split('/');
             if (parts.Length == 1)
-                return objects.FirstOrDefault(o => o.name == path && !o.isPrefab && o.activeInHierarchy);
+                return objects.FirstOrDefault(o => o.name == path && !o.isPrefab && Found(o));
             foreach (GameObject root in Roots().Where(r => r.name == parts[0]))
             {
                 Transform t = root.transform.Find(string.Join("/", parts.Skip(1)));
-                if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
+                if (t != null && Found(t.gameObject)) return t.gameObject;
             }
             return null;
-        }
-
-        /// <summary>An object by name or "a/b/c" path, active or not, as the editor's hierarchy finds it.</summary>
-        public static GameObject FindAny(string path)
-        {
-            string[] parts = path.Trim('/').Split('/');
-            if (parts.Length == 1)
-                return objects.FirstOrDefault(o => o.name == path && !o.isPrefab && !o.destroyed);
-            return Roots().Where(r => r.name == parts[0]).Select(r => r.transform.Find(string.Join("/", parts.Skip(1)))).FirstOrDefault(t => t != null)?.gameObject;
         }
 
         internal static IEnumerable<Object> FindObjects(Type t)
