@@ -30,15 +30,15 @@ namespace S2U
                 return null;
             }
 
-            List<bool> quoted = new List<bool>();
-            List<string> tokens = Tokenize(Encoding.UTF8.GetString(bytes), quoted);
+            List<(string text, bool quoted)> tokens = Tokenize(Encoding.UTF8.GetString(bytes));
+            // A quoted brace is a value, never a block.
+            bool Brace(int j, string brace) => j < tokens.Count && !tokens[j].quoted && tokens[j].text == brace;
             KeyValues first = null, last = null;
             Stack<KeyValues> blocks = new Stack<KeyValues>();
 
             for (int i = 0; i < tokens.Count; i++)
             {
-                string token = tokens[i];
-                if (token == "}" && !quoted[i])
+                if (Brace(i, "}"))
                 {
                     if (blocks.Count > 0)
                     {
@@ -47,28 +47,27 @@ namespace S2U
                     continue;
                 }
 
-                if (token == "{" && !quoted[i])
+                if (Brace(i, "{"))
                 {
                     continue;
                 }
 
-                string next = i + 1 < tokens.Count ? tokens[i + 1] : null;
-                bool nextBrace = next != null && !quoted[i + 1] && (next == "{" || next == "}");
+                string token = tokens[i].text;
                 KeyValues entry;
-                if (nextBrace && next == "{")
+                if (Brace(i + 1, "{"))
                 {
                     entry = new KeyValues(token, null);
                     entry.isSubkey = true;
                     i++;
                 }
-                else if (next == null || nextBrace)
+                else if (i + 1 == tokens.Count || Brace(i + 1, "}"))
                 {
                     // A key with no value at the end of a block or the file is dropped.
                     continue;
                 }
                 else
                 {
-                    entry = new KeyValues(token, next);
+                    entry = new KeyValues(token, tokens[i + 1].text);
                     i++;
                 }
 
@@ -104,11 +103,10 @@ namespace S2U
 
         // Quoted tokens keep everything up to the closing quote (\" and \\ escapes are read);
         // bare tokens end at white space, a quote or a brace; bare platform conditions are left
-        // out. Each token's entry in quoted tells whether it was quoted, so a quoted brace is
-        // never taken for a block.
-        static List<string> Tokenize(string text, List<bool> quoted)
+        // out. Each token says whether it was quoted.
+        static List<(string text, bool quoted)> Tokenize(string text)
         {
-            List<string> tokens = new List<string>();
+            List<(string text, bool quoted)> tokens = new List<(string text, bool quoted)>();
             int i = 0;
             while (i < text.Length)
             {
@@ -126,8 +124,7 @@ namespace S2U
                 }
                 else if (c == '{' || c == '}')
                 {
-                    tokens.Add(c.ToString());
-                    quoted.Add(false);
+                    tokens.Add((c.ToString(), false));
                     i++;
                 }
                 else if (c == '"')
@@ -144,8 +141,7 @@ namespace S2U
                         i++;
                     }
                     i++;
-                    tokens.Add(sb.ToString());
-                    quoted.Add(true);
+                    tokens.Add((sb.ToString(), true));
                 }
                 else
                 {
@@ -157,8 +153,7 @@ namespace S2U
                     string bare = text.Substring(start, i - start);
                     if (!IsConditional(bare))
                     {
-                        tokens.Add(bare);
-                        quoted.Add(false);
+                        tokens.Add((bare, false));
                     }
                 }
             }
