@@ -67,16 +67,7 @@ namespace S2U
             var model = new GameObject(string.IsNullOrEmpty(name) ? fileName : Path.GetFileName(name));
             model.transform.SetParent(parent.transform, false);
 
-            Vector3 min = Vector3.Min(hullMin, hullMax), max = Vector3.Max(hullMin, hullMax);
-            var mesh = new Mesh { name = model.name };
-            mesh.vertices = new Vector3[8];
-            for (int i = 0; i < 8; i++)
-            {
-                mesh.vertices[i] = new Vector3((i & 1) == 0 ? min.x : max.x, (i & 2) == 0 ? min.y : max.y, (i & 4) == 0 ? min.z : max.z);
-            }
-
-            mesh.triangles = new[] { 0, 2, 1, 1, 2, 3, 4, 5, 6, 5, 7, 6, 0, 1, 4, 1, 5, 4, 2, 6, 3, 3, 6, 7, 0, 4, 2, 2, 4, 6, 1, 3, 5, 3, 7, 5 };
-            mesh.RecalculateBounds();
+            Mesh mesh = SourceBSPLoader.BoxMesh(model.name, hullMin, hullMax);
 
             var components = new ModelComponents { gameObject = model };
             components.meshFilter = model.AddComponent<MeshFilter>();
