@@ -148,7 +148,7 @@ namespace UnityEngine
 
         internal static void Reset() { colliders.Clear(); touching.Clear(); }
 
-        static bool Body(Collider c) => c.attachedRigidbody != null || c is CharacterController;
+        static bool Body(Collider c, Rigidbody rb) => rb != null || c is CharacterController;
 
         /// <summary>Moves bodies by their velocity, then sends the enter/stay/exit messages of overlapping pairs.</summary>
         internal static void Simulate()
@@ -158,14 +158,17 @@ namespace UnityEngine
                     rb.transform.position += rb.velocity * Time.deltaTime;
 
             Collider[] live = colliders.Where(c => c.Live).ToArray();
+            // Each collider's bounds and body are worked out once a frame, not once a pair.
+            Bounds[] boxes = live.Select(c => c.bounds).ToArray();
+            Rigidbody[] bodies = live.Select(c => c.attachedRigidbody).ToArray();
             var now = new HashSet<(Collider, Collider)>();
             for (int i = 0; i < live.Length; i++)
                 for (int j = i + 1; j < live.Length; j++)
                 {
                     Collider a = live[i], b = live[j];
-                    if (a.gameObject == b.gameObject || (!Body(a) && !Body(b))) continue;
-                    if (a.attachedRigidbody != null && a.attachedRigidbody == b.attachedRigidbody) continue;
-                    if (a.bounds.Intersects(b.bounds)) now.Add(Key(a, b));
+                    if (a.gameObject == b.gameObject || (!Body(a, bodies[i]) && !Body(b, bodies[j]))) continue;
+                    if (bodies[i] != null && bodies[i] == bodies[j]) continue;
+                    if (boxes[i].Intersects(boxes[j])) now.Add(Key(a, b));
                 }
             foreach (var p in now) Send(p, touching.Contains(p) ? "Stay" : "Enter");
             foreach (var p in touching.ToArray()) if (!now.Contains(p)) Send(p, "Exit");
