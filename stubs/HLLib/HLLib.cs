@@ -182,13 +182,12 @@ public static class HLLib
             {
                 using (var fs = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 {
+                    // The header and the tree that it sizes, as far as the file holds them; Parse checks them.
                     var br = new BinaryReader(fs);
-                    if (fs.Length < 12 || br.ReadUInt32() != VpkSignature) return Fail("Invalid VPK signature: " + fileName);
-                    uint version = br.ReadUInt32(), treeSize = br.ReadUInt32();
-                    long headerSize = version == 2 ? 28 : 12;
-                    if ((version != 1 && version != 2) || headerSize + treeSize > fs.Length) return Fail("Invalid VPK header: " + fileName);
+                    byte[] start = br.ReadBytes(12);
+                    long size = start.Length < 12 ? start.Length : (BitConverter.ToUInt32(start, 4) == 2 ? 28 : 12) + (long)BitConverter.ToUInt32(start, 8);
                     fs.Position = 0;
-                    head = br.ReadBytes((int)(headerSize + treeSize));
+                    head = br.ReadBytes((int)Math.Min(size, fs.Length));
                 }
             }
             catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is ArgumentException || e is NotSupportedException)
