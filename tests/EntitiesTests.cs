@@ -8,12 +8,7 @@ namespace Tests
 {
     public class EntitiesTests
     {
-        static void Send(CBaseEntity e, string input, string value = null)
-        {
-            variant_t v = null;
-            if (value != null) { v = new variant_t(); v.SetString(value); }
-            e.AcceptInput(input, null, null, v);
-        }
+        static void Send(CBaseEntity e, string input, string value = null) => World.Send(e, input, value);
 
         /// <summary>An output aimed at the probe: Say with this parameter, or Hit for null.</summary>
         static string To(string word) => word == null ? "probe,Hit,,0,-1" : "probe,Say," + word + ",0,-1";

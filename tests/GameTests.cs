@@ -1,6 +1,4 @@
-using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Amongolo;
 using S2U;
 using UnityEngine;
@@ -33,20 +31,11 @@ namespace Tests
             GameManager.creepyTVSequence = false;
             Amogal.mobile = false;
             if (!SourceAudio.m_soundScripts.ContainsKey("Amongal.Angry"))
-            {
-                ((List<string>)typeof(SourceSoundScriptLoader).GetField("m_gameSoundManifests", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
-                SourceSoundScriptLoader.loaded = false;
-                SourceAudio.m_soundScripts.Clear();
-            }
+                World.ForgetSoundScripts();
             Scene0.Play(folder, "amongolo");
         }
 
-        static void Fire(string target, string input, string value = null)
-        {
-            var v = new variant_t();
-            if (value != null) v.SetString(value);
-            SourceEntitySystem.FindEntityByName(null, target).AcceptInput(input, null, null, v);
-        }
+        static void Fire(string target, string input, string value = null) => World.Send(SourceEntitySystem.FindEntityByName(null, target), input, value);
 
         /// <summary>Plays until the fade has cleared and the player is enabled, standing before zombie1.</summary>
         static void PlayArmed()

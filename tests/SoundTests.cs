@@ -39,9 +39,7 @@ namespace Tests
                 File.WriteAllBytes(path, f.Value);
             }
             World.New(folder);
-            SourceSoundScriptLoader.loaded = false;
-            SourceAudio.m_soundScripts.Clear();
-            ((List<string>)typeof(SourceSoundScriptLoader).GetField("m_gameSoundManifests", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
+            World.ForgetSoundScripts();
             return folder;
         }
 
@@ -153,13 +151,6 @@ namespace Tests
             Assert.Equal(level, (int)SourceAudio.ComputeSoundLevel(radius, everywhere));
         }
 
-        static variant_t Value(string s)
-        {
-            var v = new variant_t();
-            v.SetString(s);
-            return v;
-        }
-
         [Fact]
         public void AmbientGenericLoopsFromStartAndTakesInputs()
         {
@@ -174,7 +165,7 @@ namespace Tests
             Assert.Same(parent.transform, ambient.transform.parent);
             Assert.Equal(parent.transform.position, ambient.transform.position);
 
-            ambient.AcceptInput("Volume", null, null, Value("5"));
+            World.Send(ambient, "Volume", "5");
             Assert.Equal(0.5f, source.volume);
             ambient.AcceptInput("ToggleSound", null, null);
             Assert.False(source.isPlaying);
