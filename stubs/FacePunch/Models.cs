@@ -33,12 +33,20 @@ namespace S2U
         public Vector3 hullMin, hullMax;
         public bool loaded;
 
-        /// <summary>Reads the header of models/....mdl through the file system: its name and hull bounds.</summary>
+        /// <summary>
+        /// Reads the header of models/....mdl through the file system: its name and hull bounds.
+        /// False for a file found nowhere, and logged for one that is no model.
+        /// </summary>
         public bool Load(string modelName)
         {
             fileName = modelName;
             byte[] bytes = new SourceFileSearch(modelName).GetFileBytes();
-            if (bytes == null || bytes.Length < 128 || Encoding.ASCII.GetString(bytes, 0, 4) != "IDST")
+            if (bytes == null)
+            {
+                return loaded = false;
+            }
+
+            if (bytes.Length < 128 || Encoding.ASCII.GetString(bytes, 0, 4) != "IDST")
             {
                 S2UDebugging.Write("Couldn't read model " + modelName, 2);
                 return loaded = false;

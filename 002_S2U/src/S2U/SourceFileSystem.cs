@@ -291,13 +291,8 @@ namespace S2U
         /// <summary>The model of this name, or null when it is found nowhere.</summary>
         public static SourceStudioModel GetModel(string modelName)
         {
-            if (!FileExists(modelName))
-            {
-                return null;
-            }
-
             SourceStudioModel model = new SourceStudioModel();
-            return model.Load(modelName) ? model : null;
+            return !string.IsNullOrEmpty(modelName) && model.Load(modelName) ? model : null;
         }
 
         /// <summary>
