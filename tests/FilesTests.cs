@@ -45,14 +45,14 @@ namespace Tests
         {
             string path = Path.Combine(World.TempFolder(), "sounds.txt");
             File.WriteAllText(path, "// a comment\n\"Weapon.Single\"\n{\n  channel CHAN_WEAPON [$WIN32]\n  \"volume\" \"0.5\" // trailing\n" +
-                "  \"rndwave\" [$WIN32]\n  {\n    \"wave\" \"a.wav\"\n    \"wave\" \"b {x}.wav\"\n  }\n}\nLoose \"{\"\n");
+                "  \"rndwave\" [$WIN32]\n  {\n    \"wave\" \"a.wav\"\n    \"wave\" \"b {x}.wav\"\n  }\n  pitch 90\n}\nLoose \"{\"\n");
 
             KeyValues first = SourceKeyValuesLoader.Load(path);
 
             Assert.Equal("Weapon.Single", first.GetName());
             Assert.True(first.isSubkey && first.isMasterKey);
             KeyValues[] inside = first.GetEverythingInKey();
-            Assert.Equal(new[] { "channel", "volume", "rndwave" }, inside.Select(k => k.GetName()));
+            Assert.Equal(new[] { "channel", "volume", "rndwave", "pitch" }, inside.Select(k => k.GetName()));
             Assert.False(inside[0].isMasterKey);
             Assert.Equal("CHAN_WEAPON", inside[0].GetString());
             Assert.Equal(0.5f, first.GetFloat("volume"));

@@ -131,6 +131,20 @@ namespace Tests
         }
 
         [Fact]
+        public void BothFlipsTurnAnRgbaImageOfFourPixelsUpsideDown()
+        {
+            string game = World.TempFolder();
+            byte[] rgba = { 1, 1, 1, 1, 2, 2, 2, 2, 3, 3, 3, 3, 4, 4, 4, 4 };
+            VtfWriter.Save(game, "materials/t.vtf", VtfWriter.Rgba(2, 2, rgba));
+            World.New(game);
+            var file = new VTFLibrary.VTFLib.VTFFile();
+            Assert.True(file.Load(Path.Combine(game, "hl2/materials/t.vtf")));
+
+            Assert.Equal("3,3,3,3;4,4,4,4;1,1,1,1;2,2,2,2", Px(VTFLoader.LoadFile("t.vtf")));
+            Assert.Equal(new byte[] { 3, 3, 3, 3, 4, 4, 4, 4, 1, 1, 1, 1, 2, 2, 2, 2 }, file.FlipImageUnityVer(rgba));
+        }
+
+        [Fact]
         public void TheFilterModeAppliesToLoadedTexturesAndToThoseLoadedLater()
         {
             string game = World.TempFolder();

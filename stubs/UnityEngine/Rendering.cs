@@ -86,7 +86,9 @@ namespace UnityEngine
 
     public class Mesh : Object
     {
-        public Vector3[] vertices = new Vector3[0];
+        Vector3[] _vertices = new Vector3[0];
+        /// <summary>As the engine's: reading hands out a copy, so a mesh changes only by assigning.</summary>
+        public Vector3[] vertices { get => (Vector3[])_vertices.Clone(); set => _vertices = value; }
         public Vector3[] normals = new Vector3[0];
         public Vector2[] uv = new Vector2[0], uv2 = new Vector2[0];
         public int[] triangles = new int[0];

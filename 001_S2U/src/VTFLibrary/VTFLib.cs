@@ -310,14 +310,14 @@ namespace VTFLibrary
             public uint GetThumbnailHeight() { return x64.API_GetVTFThumbnailHeight(filePointer); }
 
             /// <summary>
-            /// Returns the same array instance it was given, not a copy. Indexing x + y * w treats
-            /// the buffer as one byte per pixel over w*h entries.
+            /// Returns the same array instance it was given, not a copy. A row is w bytes, four a
+            /// pixel.
             /// </summary>
             public byte[] FlipImageUnityVer(byte[] rgba8888data)
             {
                 byte[] tempFlip = rgba8888data;
 
-                uint w = this.GetWidth();
+                uint w = this.GetWidth() * 4;
                 uint h = this.GetHeight();
 
                 for(uint x = 0; x < w; x++)

@@ -99,8 +99,11 @@ namespace S2U
 			KeyValues current = this;
 			while((current = current.GetNext()) != null)
 			{
-				if(current.GetFirstSubKey() == null || current.GetFirstSubKey() != this) break;
-				keyValues.Add(current);
+				// Keys of a nested block are passed over; the first key outside this block ends it.
+				KeyValues block = current.GetFirstSubKey();
+				while(block != null && block != this) block = block.GetFirstSubKey();
+				if(block == null) break;
+				if(current.GetFirstSubKey() == this) keyValues.Add(current);
 			}
 			return keyValues.ToArray();
 		}

@@ -140,12 +140,13 @@ namespace S2U
         public static Mesh BoxMesh(string name, Vector3 a, Vector3 b)
         {
             Vector3 min = Vector3.Min(a, b), max = Vector3.Max(a, b);
-            var mesh = new Mesh { name = name, vertices = new Vector3[8] };
+            var vertices = new Vector3[8];
             for (int v = 0; v < 8; v++)
             {
-                mesh.vertices[v] = new Vector3((v & 1) == 0 ? min.x : max.x, (v & 2) == 0 ? min.y : max.y, (v & 4) == 0 ? min.z : max.z);
+                vertices[v] = new Vector3((v & 1) == 0 ? min.x : max.x, (v & 2) == 0 ? min.y : max.y, (v & 4) == 0 ? min.z : max.z);
             }
 
+            var mesh = new Mesh { name = name, vertices = vertices };
             mesh.triangles = new[] { 0, 2, 1, 1, 2, 3, 4, 5, 6, 5, 7, 6, 0, 1, 4, 1, 5, 4, 2, 6, 3, 3, 6, 7, 0, 4, 2, 2, 4, 6, 1, 3, 5, 3, 7, 5 };
             mesh.RecalculateBounds();
             return mesh;
