@@ -28,18 +28,17 @@ namespace Tests
                 float moved = Vector3.Distance(before, go.transform.position);
                 if (frame < 100) early += moved;
                 else if (frame >= 650) late += moved;
-                maxAngle = Math.Max(maxAngle, Quaternion.Angle(go.transform.rotation, Quaternion.identity));
-                Assert.True(Vector3.Distance(go.transform.position, new Vector3(10f, 0f, 0f)) < 2f);
+                maxAngle = Math.Max(maxAngle, Math.Min(go.transform.eulerAngles.x, 360f - go.transform.eulerAngles.x));
+                Assert.True(Vector3.Distance(go.transform.position, new Vector3(10f, 0f, 0f)) < 0.35f);
             }
             Assert.Single(shakes);
             Assert.True(early > 10f * late && late > 0f);
-            Assert.True(maxAngle > 0.05f);
+            Assert.True(maxAngle > 0.02f);
 
             Engine.Run(0.2f);
             Assert.Empty(shakes);
-            Vector3 rest = go.transform.position;
-            Engine.Run(1f);
-            Assert.Equal(rest, go.transform.position);
+            Assert.Equal(new Vector3(10f, 0f, 0f), go.transform.position);
+            Assert.Equal(Vector3.zero, go.transform.eulerAngles);
         }
 
         [Fact]
@@ -67,14 +66,16 @@ namespace Tests
         {
             World.New();
             var player = new GameObject("player").AddComponent<ViewPunchTest>();
+            player.transform.eulerAngles = new Vector3(0f, 90f, 0f);
             Engine.Step();
 
             Input.PressKey(KeyCode.O);
             Engine.Step();
             Assert.Equal(new Vector3(1f, 2f, 1f), player.GetPunchAngles());
-            Assert.Equal("S2U: (1.00, 2.00, 1.00)", World.log[World.log.Count - 1]);
+            Assert.Equal("S2U: (1.00, 92.00, 1.00)", World.log[World.log.Count - 1]);
             Engine.Run(2f);
             Assert.Equal(Vector3.zero, player.GetPunchAngles());
+            Assert.True(Quaternion.Angle(player.transform.rotation, Quaternion.Euler(0f, 90f, 0f)) < 0.1f);
 
             Input.PressKey(KeyCode.T);
             Engine.Step();

@@ -227,6 +227,8 @@ namespace Tests
             Assert.Equal(clip, Gun.wepAnimator.currentState);
             Assert.Equal(shells, Gun.ammoClip);
             Assert.Equal(health, Zombie1.health);
+            Assert.Equal(5, Find("Blood").GetComponent<ParticleSystem>().particleCount);
+            Assert.Contains("[particles] Blood emits 5 at (4.00, 1.60, 13.60)", World.log);
             Assert.False(Gun.canAttack);
             Engine.Run(pumped);
             Assert.True(Gun.canAttack);
@@ -276,12 +278,24 @@ namespace Tests
         }
 
         [Fact]
-        public void WeaponSwaysWithTheMouse()
+        public void WeaponSwaysWithTheMouseAndEasesBackToRest()
         {
             PlayArmed();
-            Program.Command("axis Mouse X 5");
-            Engine.Step();
-            Assert.Equal(new Vector3(-0.3f, 0, 0), Gun.transform.localPosition);
+            void Sway(int frames) { for (int i = 0; i < frames; i++) { Program.Command("axis Mouse X 5"); Engine.Step(); } }
+            Sway(1);
+            Assert.Equal(-0.036f, Gun.transform.localPosition.x, 3);
+            Sway(49);
+            Assert.Equal(-0.3f, Gun.transform.localPosition.x, 2);
+            Engine.Run(1f);
+            Assert.Equal(0f, Gun.transform.localPosition.x, 2);
+
+            // Lowered while swayed, the weapon keeps the rest it started with.
+            Sway(10);
+            WeaponSwaying sway = Gun.GetComponent<WeaponSwaying>();
+            sway.enabled = false;
+            sway.enabled = true;
+            Engine.Run(1f);
+            Assert.Equal(0f, Gun.transform.localPosition.x, 2);
         }
 
         [Fact]

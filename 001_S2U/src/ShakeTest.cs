@@ -3,9 +3,12 @@ using UnityEngine;
 
 public class ShakeTest : MonoBehaviour {
 	CViewEffects viewEffects = new CViewEffects();
+	Vector3 startPos, startAng;
 
 	// Use this for initialization
 	void Start () {
+		startPos = transform.position;
+		startAng = transform.rotation.eulerAngles;
 		// A 15 s shake at amplitude 2 and frequency 40, started once.
 		ScreenShake_t shake = new ScreenShake_t();
 		shake.amplitude = 2f;
@@ -21,10 +24,9 @@ public class ShakeTest : MonoBehaviour {
 	{
 		((IViewEffects)viewEffects).CalcShake();
 
-		// Shake is applied on top of the current transform each frame, so offsets accumulate
-		// rather than reset.
-		Vector3 pos = transform.position;
-		Vector3 ang = transform.rotation.eulerAngles;
+		// Shake is applied to the pose at Start each frame, so offsets reset rather than accumulate.
+		Vector3 pos = startPos;
+		Vector3 ang = startAng;
 
 		((IViewEffects)viewEffects).ApplyShake(ref pos, ref ang, 0.10f);
 

@@ -187,6 +187,7 @@ public class Shotgun : MonoBehaviour
 			if (entity != null && !entity.isPlayer)
 			{
 				entity.TakeDamage(new CTakeDamageInfo(null, null, dmgToDeal, 2, 0));
+				(entity as Zombie)?.EmitBlood(hit.point);
 			}
 		}
 

@@ -2,7 +2,10 @@ using S2U;
 using UnityEngine;
 
 public class ViewPunchTest : CBasePlayer {
+	Vector3 startAng;
+
 	void Start () {
+		startAng = transform.eulerAngles;
 	}
 
 	public override void Update()
@@ -23,9 +26,8 @@ public class ViewPunchTest : CBasePlayer {
 			SetPunchAngles(new Vector3(0f, 0f, 10f));
 		}
 
-		// Punch is added to the rotation every frame, so the view drifts until the punch decays to
-		// zero.
-		Vector3 newAng = transform.eulerAngles + m_Local.m_vecPunchAngle;
+		// Punch is added to the rotation at Start, so the view returns there as the punch decays.
+		Vector3 newAng = startAng + m_Local.m_vecPunchAngle;
 		transform.eulerAngles = newAng;
 
 		S2U.S2UDebugging.Write(newAng);

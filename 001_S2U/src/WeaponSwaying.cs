@@ -25,8 +25,7 @@ public class WeaponSwaying : MonoBehaviour
 
 	void OnDisable()
 	{
-		// The position at disable becomes the rest position restored on the next enable.
-		initialPos = transform.localPosition;
+		transform.localPosition = initialPos;
 	}
 
 	public void OnSwayExit()
@@ -39,8 +38,7 @@ public class WeaponSwaying : MonoBehaviour
 		float x = -Input.GetAxis("Mouse X");
 		float y = -Input.GetAxis("Mouse Y");
 
-		// Dead zone: if both axes are within ±0.1, the weapon stays where it is. Only OnSwayExit
-		// returns it to rest.
+		// Dead zone: if both axes are within ±0.1, the weapon eases back to rest.
 		if (x > 0.1f || x < -0.1f || y < -0.1f || y > 0.1f)
 		{
 			if (x != 0)
@@ -57,8 +55,8 @@ public class WeaponSwaying : MonoBehaviour
 			}
 
 			Vector3 finalMove = new Vector3(moveX, moveY, 0);
-			// A t of 6 is clamped to 1, so the weapon jumps to the target.
-			transform.localPosition = Vector3.Lerp(transform.localPosition, finalMove + initialPos, smoothing);
+			transform.localPosition = Vector3.Lerp(transform.localPosition, finalMove + initialPos, smoothing * Time.deltaTime);
 		}
+		else transform.localPosition = Vector3.Lerp(transform.localPosition, initialPos, smoothing * Time.deltaTime);
 	}
 }

@@ -86,7 +86,7 @@ public class Zombie : CBaseEntity
 		}
 	}
 
-	void EmitBlood(Vector3 position)
+	public void EmitBlood(Vector3 position)
 	{
 		ParticleSystem.EmitParams param = new ParticleSystem.EmitParams();
 
