@@ -403,5 +403,26 @@ namespace Tests
             Assert.Contains("  Ladder\n", shown);
             Assert.Contains("    size = (4.00, 4.00, 4.00)\n", shown);
         }
+
+        [Fact]
+        public void AddSetsFieldsBeforeTheComponentWakesWithNestedSettingsAndTextures()
+        {
+            Play();
+            Engine.Run(0.1f);
+            new BspWriter().Model(0, 0, 0, 64, 64, 64).Prop("models/crate.mdl", new float[3]).Write(System.IO.Path.Combine(folder, "hl2", "maps", "other.bsp"));
+            VtfWriter.Save(folder, "materials/other_lightmap.vtf", VtfWriter.Rgba(1, 1, 10, 20, 30, 255));
+            Program.Command("add SourceBSPLoader name=Map2 loadSettings.mapName=other loadSettings.loadProps=false loadSettings.nosuch=1");
+            Assert.Null(Find("Map2"));
+            Program.Command("add SourceBSPLoader name=Map2 loadSettings.mapName=other loadSettings.loadProps=false");
+            Program.Command("add ParticleSystemRenderer name=Blood");
+            Program.Command("add ParticleSystemSourceMaterial name=Blood materialName=amongolo/wall");
+            Engine.Step();
+            Program.Command("add LoadLightmap lightmapcolor=other_lightmap.vtf");
+            Engine.Step();
+            Assert.Equal("wall", Find("Blood").GetComponent<ParticleSystemRenderer>().material.name);
+            Assert.Equal(0, Find("other/props").transform.childCount);
+            Assert.Equal(0, Find("other/models/*0/*0 mesh").GetComponent<MeshRenderer>().lightmapIndex);
+            Assert.Equal("other_lightmap", LightmapSettings.lightmaps[0].lightmapColor.name);
+        }
     }
 }

@@ -1,6 +1,6 @@
 // The example program: the engine's part for the game's scene 0 and no more. It plays the scene as
 // the editor's play mode does, then runs frames and reads commands from standard input:
-//   wait SECONDS | key NAME | mouse N | axis NAME VALUE | add TYPE [field=value ...] | inspect NAME | quit
+//   wait SECONDS | key NAME | mouse N | axis NAME VALUE | add TYPE [field=value | member.field=value ...] | inspect NAME | quit
 // Options: --game DIR (the folder holding the game folders), --map NAME, --make-map DIR (writes the
 // example's game folder: map, sound scripts, sounds, skybox and package).
 using System;
@@ -73,7 +73,10 @@ namespace Amongolo
         /// <summary>
         /// The editor's Add Component: adds TYPE to the object given by name=NAME (a new object of that
         /// name if there is none; a new object named after the type without it), places it by
-        /// position=x,y,z and sets the component's other fields or properties from field=value.
+        /// position=x,y,z and sets the component's other fields or properties from field=value
+        /// (member.field=value: a field of a serialisable member). The fields are found and their
+        /// values read before anything is added, and set before the component wakes, as the editor
+        /// sets them before play: the object is inactive meanwhile, then returns to its former state.
         /// </summary>
         public static Component Add(string typeName, params string[] settings)
         {
@@ -82,10 +85,14 @@ namespace Amongolo
                 ?? throw new ArgumentException("no component type " + typeName);
             string[][] pairs = settings.Select(s => s.Split('=', 2)).Where(p => p.Length == 2).ToArray();
             string name = pairs.FirstOrDefault(p => p[0] == "name")?[1];
+            var fields = pairs.Where(p => p[0] != "name" && p[0] != "position").Select(p => Field(type, p[0], p[1])).ToArray();
             GameObject go = (name != null ? Engine.FindAny(name) : null) ?? new GameObject(name ?? type.Name);
             foreach (string[] p in pairs.Where(p => p[0] == "position")) go.transform.position = (Vector3)Parse(p[1], typeof(Vector3));
+            bool active = go.activeSelf;
+            go.SetActive(false);
             Component c = go.AddComponent(type);
-            foreach (string[] p in pairs.Where(p => p[0] != "name" && p[0] != "position")) Set(c, p[0], p[1]);
+            foreach (var (path, value) in fields) Set(c, path, 0, value);
+            go.SetActive(active);
             return c;
         }
 
@@ -95,16 +102,35 @@ namespace Amongolo
             catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); }
         }
 
-        static void Set(object target, string member, string value)
+        /// <summary>The members that field (a.b: b of the member a) goes through from type, and the value read for the last.</summary>
+        static (MemberInfo[], object) Field(Type type, string field, string value)
         {
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
+            MemberInfo[] path = field.Split('.').Select(member => Member(ref type, member)).ToArray();
+            return (path, Parse(value, type));
+        }
+
+        static MemberInfo Member(ref Type type, string member)
+        {
+            for (Type t = type; t != null; t = t.BaseType)
             {
                 FieldInfo f = t.GetField(member, Declared);
-                if (f != null) { f.SetValue(target, Parse(value, f.FieldType)); return; }
+                if (f != null) { type = f.FieldType; return f; }
                 PropertyInfo p = t.GetProperty(member, Declared);
-                if (p != null && p.CanWrite) { p.SetValue(target, Parse(value, p.PropertyType)); return; }
+                if (p != null && p.CanWrite) { type = p.PropertyType; return p; }
             }
-            throw new ArgumentException($"{target.GetType().Name} has no field {member}");
+            throw new ArgumentException($"{type.Name} has no field {member}");
+        }
+
+        /// <summary>Sets path[i..] of target; a member on the way is read, set and written back (a struct is a copy).</summary>
+        static void Set(object target, MemberInfo[] path, int i, object value)
+        {
+            if (i + 1 < path.Length)
+            {
+                object inner = path[i] is FieldInfo g ? g.GetValue(target) : ((PropertyInfo)path[i]).GetValue(target);
+                Set(inner, path, i + 1, value);
+                value = inner;
+            }
+            if (path[i] is FieldInfo f) f.SetValue(target, value); else ((PropertyInfo)path[i]).SetValue(target, value);
         }
 
         static object Parse(string v, Type t)
@@ -117,6 +143,7 @@ namespace Amongolo
             if (t == typeof(Color)) { float[] f = n(); return new Color(f[0], f[1], f[2], f.Length > 3 ? f[3] : 1f); }
             if (t == typeof(GameObject)) return Engine.FindAny(v);
             if (typeof(Component).IsAssignableFrom(t)) return Engine.FindAny(v)?.GetComponent(t);
+            if (typeof(Texture).IsAssignableFrom(t)) return S2U.VTFLoader.LoadFile(v);
             return Convert.ChangeType(v, t, Inv);
         }
 
