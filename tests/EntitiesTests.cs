@@ -19,7 +19,7 @@ namespace Tests
         static CBaseEntity B(string model, string cls, params string[] keys) => B<CBaseEntity>(model, cls, keys);
         static T B<T>(string model, string cls, params string[] keys) where T : CBaseEntity => World.Load<T>(new[] { "model", model, "classname", cls }.Concat(keys).ToArray());
         static Probe NewProbe(string name = "probe", params string[] more) => E<Probe>("test_probe", new[] { "targetname", name }.Concat(more).ToArray());
-        static Vector3 Map(float x, float y, float z) => new Vector3(-y, z, x) * 0.0254f;
+        static Vector3 Map(float x, float y, float z) => new Vector3(x, z, y) * 0.0254f;
 
         [Fact]
         public void EntityIOKeyfieldsOutputsAndSpecialTargets()
@@ -214,10 +214,10 @@ namespace Tests
             var door = Door(0.3f, "targetname", "door", "chainstodoor", "door2", "hammerid", "1", "OnLockedUse", To(null));
             var door2 = Door(-0.7f, "targetname", "door2");
             E("info_player_start", "origin", "64 0 0");
-            E("info_player_start", "origin", "-128 0 40", "angles", "0 90 0", "spawnflags", "1");
+            E("info_player_start", "origin", "0 -128 40", "angles", "0 90 0", "spawnflags", "1");
             var player = Rig.Player(new Vector3(0, 0, -9));
             Engine.Run(0.1f);
-            Assert.Equal((Map(-128, 0, 40), 0f, player), (player.transform.position, Mathf.Round(player.transform.eulerAngles.y), SourcePlayer.PlayerByIndex(0)));
+            Assert.Equal((Map(0, -128, 40), 0f, player), (player.transform.position, Mathf.Round(player.transform.eulerAngles.y), SourcePlayer.PlayerByIndex(0)));
 
             Send(door, "Open");
             Engine.Run(1f);

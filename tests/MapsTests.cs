@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using S2U;
 using UnityEngine;
+using UnityStandardAssets.Characters.FirstPerson;
 using Xunit;
 
 namespace Tests
@@ -49,12 +50,12 @@ namespace Tests
             GameObject brush = map.models[1];
             Assert.NotNull(brush.GetComponent<trigger_once>());
             Bounds bounds = brush.GetComponent<MeshCollider>().sharedMesh.bounds;
-            Assert.Equal(new Vector3(-32 * S, 0, 0), bounds.min);
-            Assert.Equal(new Vector3(0, 16 * S, 64 * S), bounds.max);
+            Assert.Equal(Vector3.zero, bounds.min);
+            Assert.Equal(new Vector3(64 * S, 16 * S, 32 * S), bounds.max);
 
             var counter = (math_counter)SourceEntitySystem.FindEntityByName(null, "counter");
             Assert.Same(map.entRoot.transform, counter.transform.parent);
-            Assert.Equal(new Vector3(0, 0, 64 * S), counter.transform.position);
+            Assert.Equal(new Vector3(64 * S, 0, 0), counter.transform.position);
             Assert.Equal(7f, (float)World.Field<SourceOutput>(counter, "m_OutValue").Get());
             Assert.Equal(MapLoadType.MapLoad_LoadGame, SourceGlobalVars.mapLoadType);
 
@@ -78,8 +79,8 @@ namespace Tests
             Assert.Equal(2, props.Length);
             BasePropStatic prop = props[0];
             Assert.Equal((0, 2, 6, true, 100f, 200f, fadeScale), (prop.model, prop.skin, prop.solid, prop.disableShadows, prop.fadeMinDist, prop.fadeMaxDist, prop.fadeScale));
-            Assert.Equal(new Vector3(0, 0, 128 * S), prop.transform.position);
-            Assert.Equal(new Vector3(-8 * S, 0, 0), prop.GetComponent<MeshFilter>().sharedMesh.bounds.min);
+            Assert.Equal(new Vector3(128 * S, 0, 0), prop.transform.position);
+            Assert.Equal(new Vector3(16 * S, 32 * S, 8 * S), prop.GetComponent<MeshFilter>().sharedMesh.bounds.max);
             Assert.True(prop.GetComponent<BoxCollider>().enabled);
             Assert.Equal((1, 0), (props[1].model, props[1].solid));
             Assert.Null(props[1].GetComponent<MeshFilter>());
@@ -112,8 +113,20 @@ namespace Tests
 
             var mesh = entity.GetComponentsInChildren<MeshFilter>().Single();
             Assert.Same(entity.transform, mesh.transform.parent);
-            Assert.Equal(new Vector3(0, 32 * S, 16 * S), mesh.sharedMesh.bounds.max);
+            Assert.Equal(new Vector3(16 * S, 32 * S, 8 * S), mesh.sharedMesh.bounds.max);
             Assert.Equal(className == "cycler", mesh.GetComponent<BoxCollider>() != null);
+        }
+
+        [Fact]
+        public void StartFacingZeroAnglesWalksThePlayerAlongTheMapsX()
+        {
+            LoadMap(new BspWriter().Entity("classname", "info_player_start", "origin", "64 0 40", "angles", "0 0 0"));
+            SourcePlayer player = Rig.Player(Vector3.zero);
+            Engine.Run(0.1f);
+            player.gameObject.AddComponent<FirstPersonController>();
+            Input.SetAxis("Vertical", 1);
+            Engine.Run(1f);
+            Assert.True(Vector3.Distance(new Vector3(64 * S + 5, 40 * S, 0), player.transform.position) < 0.01f);
         }
 
         [Fact]

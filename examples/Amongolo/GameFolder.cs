@@ -149,31 +149,31 @@ namespace Amongolo
             new[] { "classname", "worldspawn", "skyname", "sky_amongolo", "mapversion", "1", "hammerid", "1" },
             new[] { "classname", "info_player_start", "origin", "0 0 40", "angles", "0 90 0", "spawnflags", "1", "hammerid", "2" },
             new[] { "classname", "amon_gamemanager", "targetname", "gm", "origin", "0 0 0", "hammerid", "3" },
-            new[] { "classname", "info_target", "targetname", "amogalnode", "origin", "-120 0 0", "hammerid", "4" },
+            new[] { "classname", "info_target", "targetname", "amogalnode", "origin", "0 -120 0", "hammerid", "4" },
             new[] { "classname", "logic_auto", "spawnflags", "1", "origin", "0 0 16", "hammerid", "5", "OnMapSpawn", "gm,AdjustAmbientLight,,0,-1" },
             new[] { "model", "*1", "classname", "trigger_once", "targetname", "trig_tv", "spawnflags", "1", "hammerid", "6",
                 "OnTrigger", "gm,StartCreepyTVSequence,,0,-1", "OnTrigger", "!player,DisableWeapon,,0,-1",
                 "OnTrigger", "gm,DoTvStatic,0.5,0,-1", "OnTrigger", "tvvideo,PlayVideo,,0.5,-1" },
-            new[] { "classname", "amongolo_unity_video", "targetname", "tvvideo", "renderertarget", "tv", "videofile", "amogal_tape.mp4", "playontv", "1", "origin", "315 0 40", "hammerid", "7",
+            new[] { "classname", "amongolo_unity_video", "targetname", "tvvideo", "renderertarget", "tv", "videofile", "amogal_tape.mp4", "playontv", "1", "origin", "0 315 40", "hammerid", "7",
                 "OnVideoEnded", "gm,DoTvStatic,1.5,0,-1", "OnVideoEnded", "gm,UncageAmongal,,1.5,-1", "OnVideoEnded", "gm,PlayEscapeMusic,,1.5,-1",
                 "OnVideoEnded", "gm,ToggleRunText,,1.5,-1", "OnVideoEnded", "!player,EnableWeapon,,1.5,-1" },
             new[] { "model", "*2", "classname", "trigger_once", "targetname", "trig_exit", "spawnflags", "1", "hammerid", "8",
                 "OnTrigger", "gm,StopEscapeMusic,,0,-1", "OnTrigger", "gm,ToggleRunText,,0,-1", "OnTrigger", "gm,CleanEvil,,0,-1",
                 "OnTrigger", "!player,PlayHolsterAnim,,0,-1", "OnTrigger", "endvideo,PlayVideo,,0.5,-1" },
-            new[] { "classname", "amongolo_unity_video", "targetname", "endvideo", "videofile", "samuel.mp4", "playontv", "0", "origin", "1100 0 40", "hammerid", "9",
+            new[] { "classname", "amongolo_unity_video", "targetname", "endvideo", "videofile", "samuel.mp4", "playontv", "0", "origin", "0 1100 40", "hammerid", "9",
                 "OnVideoEnded", "gm,PlaySamuelMusic,,0,-1", "OnVideoEnded", "samuel,Trigger,,0,-1" },
         };
 
         // Boxes in map units (min, max) and their material: model 0 is the world, 1 and 2 the triggers.
         static readonly (int model, string material, float[] min, float[] max)[] Brushes =
         {
-            (0, "amongolo/floor", new float[] { -160, -320, -16 }, new float[] { 1440, 320, 0 }),
-            (0, "amongolo/wall", new float[] { -176, -320, 0 }, new float[] { -160, 320, 160 }),
-            (0, "amongolo/wall", new float[] { 1440, -320, 0 }, new float[] { 1456, 320, 160 }),
-            (0, "amongolo/wall", new float[] { -176, -336, 0 }, new float[] { 1456, -320, 160 }),
-            (0, "amongolo/wall", new float[] { -176, 320, 0 }, new float[] { 1456, 336, 160 }),
-            (1, "tools/toolstrigger", new float[] { 192, -128, 0 }, new float[] { 240, 128, 80 }),
-            (2, "tools/toolstrigger", new float[] { 1024, -320, 0 }, new float[] { 1064, 320, 80 }),
+            (0, "amongolo/floor", new float[] { -320, -160, -16 }, new float[] { 320, 1440, 0 }),
+            (0, "amongolo/wall", new float[] { -320, -176, 0 }, new float[] { 320, -160, 160 }),
+            (0, "amongolo/wall", new float[] { -320, 1440, 0 }, new float[] { 320, 1456, 160 }),
+            (0, "amongolo/wall", new float[] { 320, -176, 0 }, new float[] { 336, 1456, 160 }),
+            (0, "amongolo/wall", new float[] { -336, -176, 0 }, new float[] { -320, 1456, 160 }),
+            (1, "tools/toolstrigger", new float[] { -128, 192, 0 }, new float[] { 128, 240, 80 }),
+            (2, "tools/toolstrigger", new float[] { -320, 1024, 0 }, new float[] { 320, 1064, 80 }),
         };
 
         /// <summary>

@@ -8,9 +8,9 @@ namespace S2U
     public static class ConvertUtils
     {
         /// <summary>
-        /// "x y z" as a vector. Converted, a map position (x forward, y left, z up, in units)
-        /// becomes engine axes (x right, y up, z forward) in metres; unconverted, the three numbers
-        /// stay as they are, as angles need.
+        /// "x y z" as a vector. Converted, a map position (x, y, z up, in units) becomes engine axes
+        /// (x, z, y) in metres: map x on engine x, map y on engine z, map z on engine y (up);
+        /// unconverted, the three numbers stay as they are, as angles need.
         /// </summary>
         public static Vector3 StringToVector(string s, bool convert = true)
         {
@@ -24,10 +24,10 @@ namespace S2U
             return MapToEngine(x, y, z);
         }
 
-        /// <summary>A map position (x forward, y left, z up, in units) in engine axes (x right, y up, z forward) and metres.</summary>
+        /// <summary>A map position (x, y, z up, in units) in engine axes and metres: (x, z, y) × worldScale.</summary>
         public static Vector3 MapToEngine(float x, float y, float z)
         {
-            return new Vector3(-y, z, x) * SourceConfiguration.worldScale;
+            return new Vector3(x, z, y) * SourceConfiguration.worldScale;
         }
 
         /// <summary>"r g b" bytes as a colour of the given alpha.</summary>
