@@ -178,7 +178,7 @@ namespace Tests
             E("path_track", "targetname", "b", "target", "c", "altpath", "d", "origin", "64 0 0", "hammerid", "2", "OnPass", To("b"));
             E("path_track", "targetname", "c", "origin", "128 0 0", "hammerid", "3", "OnPass", To("c"));
             E("path_track", "targetname", "d", "origin", "64 64 0", "hammerid", "4", "OnPass", To("d"));
-            var train = E<func_tracktrain>("func_tracktrain", "target", "a", "spawnflags", "1");
+            var train = E<func_tracktrain>("func_tracktrain", "target", "a");
             float Off(float x, float y) => Vector3.Distance(train.transform.position, Map(x, y, 50));
 
             Engine.Step();
@@ -196,9 +196,11 @@ namespace Tests
             Send(train, "Toggle");
             Send(train, "SetSpeedReal", "500");
             float clamped = train.m_speed;
-            Engine.Run(1.4f);
+            // A new speed keeps it moving; it looks at the nodes at its height, so it stays level.
+            Send(train, "SetSpeed", "0.6");
+            Engine.Run(2.3f);
             Assert.Equal(new[] { "tp-a", "b", "d", "tp-a", "b", "c" }, Said(probe));
-            Assert.True(Off(128, 0) < 0.2f);
+            Assert.True(Off(128, 0) < 0.2f && Mathf.Abs(train.transform.forward.y) < 0.01f);
             Send(train, "SetSpeed", "0.5");
             Assert.Equal((100f, 50f), (clamped, train.m_speed));
         }
@@ -211,21 +213,26 @@ namespace Tests
         {
             World.New();
             var probe = NewProbe();
-            var door = Door(0.3f, "targetname", "door", "chainstodoor", "door2", "hammerid", "1", "OnLockedUse", To(null));
+            var door = Door(0.3f, "targetname", "door", "chainstodoor", "door2", "spawnflags", "65536", "hammerid", "1", "OnLockedUse", To(null));
             var door2 = Door(-0.7f, "targetname", "door2");
+            var turned = Door(5f, "angles", "0 90 0");
+            Rig.Brush(new Vector3(0, 0.5f, -1), new Vector3(2, 1.2f, 0.1f));
             E("info_player_start", "origin", "64 0 0");
             E("info_player_start", "origin", "-128 0 40", "angles", "0 90 0", "spawnflags", "1");
             var player = Rig.Player(new Vector3(0, 0, -9));
             Engine.Run(0.1f);
             Assert.Equal((Map(-128, 0, 40), 0f, player), (player.transform.position, Mathf.Round(player.transform.eulerAngles.y), SourcePlayer.PlayerByIndex(0)));
 
+            // A placed door opens by its distance from its placed yaw.
             Send(door, "Open");
+            Send(turned, "Open");
             Engine.Run(1f);
-            Assert.Equal((TS_AT_TOP, 270f), (door.toggleState, Mathf.Round(door.transform.eulerAngles.y)));
+            Assert.Equal((TS_AT_TOP, 270f, 270f), (door.toggleState, Mathf.Round(door.transform.eulerAngles.y), Mathf.Round(Mathf.Repeat(turned.transform.eulerAngles.y - turned.m_vecPosition1.y, 360f))));
             foreach (string input in new[] { "Toggle", "Lock", "Open", "Toggle" }) { Send(door, input); Engine.Run(1f); }
             Assert.Equal(TS_AT_BOTTOM, door.toggleState);
 
-            // E uses what is in front of the player within 3 units: a locked door fires OnLockedUse.
+            // E uses what is under the crosshair within 3 units, over the low wall: a locked door fires OnLockedUse.
+            player.playerCamera.transform.localPosition = new Vector3(0, 0.6f, 0);
             Input.PressKey(KeyCode.E);
             Engine.Run(0.1f);
             Assert.Empty(probe.hits);
@@ -242,18 +249,40 @@ namespace Tests
             Send(door, "Close");
             Engine.Run(0.1f);
             Assert.Equal(TS_AT_BOTTOM, door.toggleState);
+
+            // Under the new use rules, the use opens a closing door again.
+            Send(door, "Open");
+            Engine.Run(0.3f);
+            Send(door, "Close");
+            Input.PressKey(KeyCode.E);
+            Engine.Step();
+            Assert.Equal(TS_GOING_UP, door.toggleState);
         }
 
         [Theory]
         [InlineData("1024", true)]
         [InlineData("0", false)]
-        public void DoorOpensOnPlayerTouchOnlyByItsFlag(string flags, bool opens)
+        [InlineData("3072", false)]
+        [InlineData("256", false)]
+        [InlineData("1056", true)]
+        public void DoorsOpenOnPlayerTouchAndUseByTheirFlagsTouchAgainAtRestAndLockedAnswer(string flags, bool opens)
         {
             World.New();
-            var door = Door(0.5f, "spawnflags", flags);
-            Rig.Player(new Vector3(0.5f, 1, -0.5f));
+            var probe = NewProbe();
+            var door = Door(0.5f, "spawnflags", flags, "hammerid", "1", "OnLockedUse", To(null));
+            var player = Rig.Player(new Vector3(0.5f, 1, -0.5f));
             Engine.Run(0.1f);
+            Assert.Equal((opens, flags == "3072"), (door.toggleState == TS_GOING_UP, probe.hits.Count > 0));
+            Send(door, "Close");
+            Engine.Run(0.3f);
             Assert.Equal(opens, door.toggleState == TS_GOING_UP);
+            door.Use(player);
+            Assert.Equal(opens || flags == "256", door.toggleState == TS_GOING_UP);
+            // Open and at rest, a toggle door closes on touch.
+            Engine.Run(1f);
+            player.transform.position = new Vector3(0, 1, 0.5f);
+            Engine.Run(0.1f);
+            Assert.Equal(flags == "1056", door.toggleState == TS_GOING_DOWN);
         }
 
         [Fact]
@@ -300,18 +329,22 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData("32", true)]
-        [InlineData("0", false)]
-        public void FuncRotatingHurtsByItsFlagAndReadsFanfrictionAndVolume(string flags, bool hurts)
+        [InlineData("33", true)]
+        [InlineData("1", false)]
+        public void FuncRotatingTurnsHurtsAndPushesByItsFlagAndReadsFanfrictionAndVolume(string flags, bool hurts)
         {
             World.New();
             var fan = B<func_rotating>(Rig.Brush(new Vector3(0, 1, 1), new Vector3(2, 2, 2)), "func_rotating",
-                "spawnflags", flags, "fanfriction", "20", "Volume", "5");
+                "spawnflags", flags, "fanfriction", "20", "Volume", "5", "maxspeed", "90");
             fan.physicsComponent.angularVelocity = new Vector3(0, 50, 0);
             var player = Rig.Player(new Vector3(0, 1, 0.5f));
             Engine.Run(0.1f);
             Assert.Equal((20f, 0.5f), (World.Field<float>(fan, "m_flFanFriction"), World.Field<float>(fan, "m_flVolume")));
             Assert.Equal(hurts, player.GetHealth() < 100);
+            // Pushed away from the fan's centre by the damage, 5.
+            Assert.Equal(hurts ? 5f : 0f, Vector3.Dot(player.physicsComponent.velocity, (player.transform.position - fan.transform.position).normalized), 2);
+            Engine.Run(1f);
+            Assert.InRange(fan.transform.eulerAngles.y, 75f, 85f);
         }
 
         [Fact]
@@ -323,15 +356,18 @@ namespace Tests
             var plat = E<FuncPlat>("func_plat", "spawnflags", "1", "noise1", "move.wav", "noise2", "stop.wav", "volume", "0", "lip", "8", "wait", "3", "height", "64");
             string model = Rig.Brush(Vector3.zero, Vector3.one);
             MeshRenderer renderer = SourceMap.currentMap.models.Last().AddComponent<MeshRenderer>();
-            B(model, "func_illusionary");
+            B(model, "func_illusionary", "parentname", "probe");
             var door = E<func_door>("func_door", "movedir", "0 90 0");
             Engine.Step();
 
             glass.SetHealth(80);
             Assert.Equal(50, glass.GetHealth());
-            glass.SetHealth(0);
+            // Hits take health through SetHealth; at zero it breaks and is gone.
+            glass.TakeDamage(new CTakeDamageInfo(null, null, 30, 0));
+            glass.TakeDamage(new CTakeDamageInfo(null, null, 30, 0));
             Engine.Step();
-            Assert.Equal(new[] { "changed", "changed", "break" }, Said(probe));
+            Assert.Equal(new[] { "changed", "changed", "changed", "break" }, Said(probe));
+            Assert.True(glass == null && SourceMap.currentMap.models.Last().transform.parent == probe.transform);
             Assert.Equal(("move.wav", "stop.wav", 0.85f, 8f, 3f, 64f, 80f), (plat.m_NoiseMoving, plat.m_NoiseArrived, plat.m_volume, plat.m_flLip, plat.m_flWait, plat.m_flHeight, plat.m_flTLength));
             Assert.Equal((true, UnityEngine.Rendering.ShadowCastingMode.Off, Map(0, 90, 0)), (plat.IsTogglePlat(), renderer.shadowCastingMode, door.m_vecMoveDir));
         }

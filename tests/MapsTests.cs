@@ -141,6 +141,7 @@ namespace Tests
             Assert.True(entity.SetModelGameObject(null));
             Engine.Step();
             Assert.False(entity.entityModel);
+            Assert.True(entity);
         }
     }
 }

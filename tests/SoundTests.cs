@@ -205,16 +205,20 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData(2048, true)]
-        [InlineData(2048 | 4096, false)]
-        public void LockedDoorPlaysItsLockedSoundWhenUsed(int spawnflags, bool heard)
+        [InlineData(1024 | 2048, true)]
+        [InlineData(1024 | 2048 | 4096, false)]
+        public void LockedDoorPlaysItsLockedSoundWhenUsedOrTouchedAndUnlockedItsUnlockedSound(int spawnflags, bool heard)
         {
             NewGame();
-            var door = World.Load<func_door_rotating>("classname", "func_door_rotating", "distance", "90", "spawnflags", spawnflags.ToString(), "locked_sound", "test/a.wav", "hammerid", "1");
+            var door = World.Load<func_door_rotating>("classname", "func_door_rotating", "distance", "90", "spawnflags", spawnflags.ToString(), "locked_sound", "test/a.wav", "unlocked_sound", "test/b.wav", "hammerid", "1");
             Engine.Step();
             door.Use();
-            Assert.Equal(heard, World.audio.Any(l => l.EndsWith("plays one shot test/a.wav (0.25 s, volume 1.00)")));
             Assert.Equal(heard, door.GetComponent<AudioSource>().isPlaying);
+            door.Touch(World.Load<SourcePlayer>("classname", "player"));
+            World.Send(door, "Unlock");
+            door.Use();
+            Assert.Equal(heard ? 2 : 0, World.audio.Count(l => l.EndsWith("plays one shot test/a.wav (0.25 s, volume 1.00)")));
+            Assert.Equal(heard, World.audio.Any(l => l.EndsWith("plays one shot test/b.wav (0.50 s, volume 1.00)")));
         }
     }
 }

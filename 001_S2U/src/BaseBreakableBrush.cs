@@ -75,6 +75,7 @@ public class BaseBreakableBrush : BaseBreakable
         base.Start();
         // Whatever health the map gives at Start becomes the maximum the cap allows.
         m_maximumHealth = m_health;
+        m_takeDamage = (int)TakeDamageSettings.DAMAGE_YES;
     }
     /// <summary>
     /// The health is capped first; the base then stores it and fires OnHealthChanged.

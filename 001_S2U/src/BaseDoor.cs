@@ -192,6 +192,7 @@ public class BaseDoor : BaseToggle
                 if (transform.eulerAngles == m_vecPosition2)
                 {
                     toggleState = TOGGLE_STATE.TS_AT_TOP;
+                    SetTouch(DoorTouch);
                 }
             } else if(toggleState == TOGGLE_STATE.TS_GOING_DOWN)
             {
@@ -199,6 +200,7 @@ public class BaseDoor : BaseToggle
                 if (transform.eulerAngles == m_vecPosition1)
                 {
                     toggleState = TOGGLE_STATE.TS_AT_BOTTOM;
+                    SetTouch(DoorTouch);
                 }
             }
     }
@@ -217,8 +219,8 @@ public class BaseDoor : BaseToggle
         if (chainstodoor != "")
             ChainUse();
 
-        // A player activator does nothing unless the player-touch-opens flag is set.
-        if (activator != null && activator.isPlayer && !HasSpawnFlags(BaseDoorEnums.PLAYER_TOUCH_OPENS))
+        // A player activator does nothing unless the use-opens flag is set.
+        if (activator != null && activator.isPlayer && !HasSpawnFlags(BaseDoorEnums.USE_OPENS))
             return;
 
         bool teehee = false;
@@ -258,17 +260,15 @@ public class BaseDoor : BaseToggle
             ChainTouch(collider);
         if (!HasSpawnFlags(BaseDoorEnums.PLAYER_TOUCH_OPENS))
             return;
-        // Because of this early return, the locked branch below is never reached.
-        if (m_bLocked) //Is this door locked?
-            return;
         if (!collider.isPlayer)
             return;
         if (m_bLocked)
         {
             m_OnLockedUse.FireOutput(collider, collider);
+            PlayLockSounds(this, ref m_ls, true, false);
             return;
         }
-        // Touch is switched off once the door moves, so it will not open again from touch.
+        // Touch is switched off once the door moves and armed again when it comes to rest.
         if (DoorActivate())
             SetTouch(null);
     }
@@ -329,8 +329,6 @@ public class BaseDoor : BaseToggle
 
         if (bLocked)
         {
-            // Unlocked sounds are never played by this method; it returns without a sound when
-            // bLocked is false.
             bool blockSound = pls.sLockedSound != null;
             bool lockSentence = pls.sLockedSentence != null;
 
@@ -339,19 +337,21 @@ public class BaseDoor : BaseToggle
                 doorSound.PlayOneShot(SourceAudio.GetSound(pls.sLockedSound));
             }
         }
+        else if (pls.sUnlockedSound != null)
+            doorSound.PlayOneShot(SourceAudio.GetSound(pls.sUnlockedSound));
     }
 
 
     public bool DoorActivate()
     {
         // Toggle doors that are fully open close; anything else opens unless it is already open or
-        // closing.
+        // opening.
         if (HasSpawnFlags(BaseDoorEnums.TOGGLE) && toggleState == TOGGLE_STATE.TS_AT_TOP)
             DoorGoDown();
         else
         {
             PlayLockSounds(this, ref m_ls, false, false);
-            if (toggleState != TOGGLE_STATE.TS_AT_TOP && toggleState != TOGGLE_STATE.TS_GOING_DOWN)
+            if (toggleState != TOGGLE_STATE.TS_AT_TOP && toggleState != TOGGLE_STATE.TS_GOING_UP)
                 DoorGoUp();
         }
         // Always returns true, so DoorTouch always turns touch off after a touch-opened

@@ -55,12 +55,12 @@ public class BaseTrain : CBaseEntity
     public void SetSpeed(float speed, bool bAccel = false) {
         var cache = m_speed;
         m_speed = speed;
-        // A change from zero starts the train; any other change, even between two nonzero speeds,
-        // stops it.
+        // A change from zero starts the train; a change to zero stops it, and any other change
+        // keeps it moving at the new speed.
         if (cache != m_speed) {
             if (cache == 0) {
                 StartTrain();
-            } else {
+            } else if (m_speed == 0) {
                 StopTrain();
             }
         }
@@ -72,12 +72,7 @@ public class BaseTrain : CBaseEntity
     }
 
     public virtual void StartTrain() {
-        // The train starts only while spawn flag 1 is set, and starting clears it, so this runs
-        // once.
-        if (HasSpawnFlags(1)) {
-            RemoveSpawnFlags(1);
-            m_moving = true;
-        }
+        m_moving = true;
     }
 
     [DEFINE_INPUTFUNC(SourceFieldTypes.FIELD_VOID, "Resume")]

@@ -33,9 +33,9 @@ public class func_door_rotating : BaseDoor
 		if ( HasSpawnFlags( FuncDoorRotatingSpawnflags.REVERSE_DIR ) )
 			distance *= -1;
 
-		// Only the Y angle is replaced, and it is set to the distance itself rather than an offset
-		// from the current yaw, wrapped into 0..360 as the door's angles read back.
-		m_vecPosition2 = new Vector3(transform.eulerAngles.x, Mathf.Repeat(distance, 360f), transform.eulerAngles.z);
+		// Only the Y angle is replaced: the placed yaw plus the distance, wrapped into 0..360 as the
+		// door's angles read back.
+		m_vecPosition2 = new Vector3(transform.eulerAngles.x, Mathf.Repeat(transform.eulerAngles.y + distance, 360f), transform.eulerAngles.z);
 
 		// m_vecPosition2 must be set before the base Start runs.
 		base.Start();

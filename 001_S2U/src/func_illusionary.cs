@@ -4,7 +4,8 @@ using UnityEngine;
 public class func_illusionary : S2U.CBaseEntity
 {
 	public override void Start() {
-		// Shadows are turned off on every renderer, and the base Start is not called.
+		// The base Start runs first; then shadows are turned off on every renderer.
+		base.Start();
 		foreach (var meshRenderer in gameObject.GetComponentsInChildren<MeshRenderer>()) {
 			meshRenderer.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
 		}

@@ -75,7 +75,7 @@ public class func_rotating : CBaseEntity
         if (m_flMaxSpeed == 0)
             m_flMaxSpeed = 100;
 
-        // Start-on only schedules a think 0.2 seconds later.
+        // Start-on schedules the think that turns the fan 0.2 seconds later.
         if (HasSpawnFlags(SF_BRUSH_ROTATE_START_ON)) {
             SetNextThink(Time.time + 0.2f);
         }
@@ -86,6 +86,12 @@ public class func_rotating : CBaseEntity
         // The start angle is recorded after spawn setup, for later use in stopping at the start
         // position.
         m_angStart = transform.eulerAngles;
+    }
+
+    public override void Think() {
+        // Turns about the axis at maxspeed degrees a second, every frame from then on.
+        transform.Rotate(m_vecMoveAng * m_flMaxSpeed * Time.deltaTime);
+        SetNextThink(CLIENT_THINK_ALWAYS);
     }
 
     public void HurtTouch(CBaseEntity pOther) {
@@ -99,9 +105,9 @@ public class func_rotating : CBaseEntity
 
         pOther.TakeDamage(damageInfo);
 
-        // The push direction runs from the world centre toward the local position, scaled by the
+        // The push direction runs from the fan's centre toward the entity touched, scaled by the
         // damage.
-        Vector3 vecForce = transform.localPosition - WorldSpaceCenter();
+        Vector3 vecForce = pOther.WorldSpaceCenter() - WorldSpaceCenter();
         vecForce.Normalize();
         vecForce *= m_flBlockDamage;
 

@@ -58,8 +58,8 @@ public class func_tracktrain : BaseTrain {
             if (!fixRotationsDoOnce) {
                 FixRotations();
             }
-            // The train looks at the node without the height offset, so it tilts down toward it.
-            transform.LookAt(m_curTrack.transform.position);
+            // The train looks at the node at its height, so it stays level between level nodes.
+            transform.LookAt(m_curTrack.transform.position + GetHeightVector());
             transform.position = dest;
         }
     }

@@ -100,9 +100,6 @@ public class SourcePlayer : CBaseEntity
     public void PlayerUse()
     {
         Ray ray = playerCamera.ViewportPointToRay(new Vector3(0.5f, 0.5f, 0));
-        // Keeps the screen-centre direction but casts from the player's position instead of the
-        // camera's.
-        ray.origin = transform.position;
 
         RaycastHit hit;
         if (Physics.Raycast(ray, out hit))

@@ -604,7 +604,7 @@ namespace S2U
                 return (int)TakeDamageSettings.DAMAGE_EVENTS_ONLY;
             }
 
-            health -= (int)info.GetDamage();
+            SetHealth(GetHealth() - (int)info.GetDamage());
 
             if (health <= 0)
             {
@@ -932,7 +932,7 @@ namespace S2U
 
         private void ClearModel()
         {
-            if (entityModel != null)
+            if (entityModel != null && entityModel != gameObject)
             {
                 Destroy(entityModel);
             }
