@@ -34,13 +34,12 @@ namespace Tests
             Engine.Step();
             Assert.Equal((true, false, Map(16, 0, 0)), (src.HasSpawnFlags(4), src.HasSpawnFlags(2), src.transform.position));
 
-            // Delayed and fire-once: the first FireUser1 arrives after 0.5 s, a later one never.
+            // Delayed and fire-once: the first FireUser1 arrives after 0.5 s, one sent while it waits never.
             Send(src, "FireUser1");
             Engine.Run(0.4f);
             int early = probe.hits.Count;
-            Engine.Run(0.2f);
             Send(src, "FireUser1");
-            Engine.Run(1f);
+            Engine.Run(1.2f);
             Assert.Equal((0, 1), (early, probe.hits.Count));
 
             Send(src, "FireUser3");
@@ -74,9 +73,9 @@ namespace Tests
             Assert.True(a == null && b == null && grandchild == null && child != null);
             Assert.Equal(SourceMap.currentMap.entRoot.transform, child.transform.parent);
 
-            // The player is hurt, healed up to its maximum and dies at zero; an entity taking no damage ignores hits.
+            // The player is hurt by the damage as given, healed up to its maximum and dies at zero; an entity taking no damage ignores hits.
             player.TakeDamage(new CTakeDamageInfo(null, null, 30.9f, 0));
-            Assert.Equal((70, 30, 0), (player.GetHealth(), player.TakeHealth(50, 0), player.TakeHealth(5, 0)));
+            Assert.Equal((69, 31, 0), (player.GetHealth(), player.TakeHealth(50, 0), player.TakeHealth(5, 0)));
             child.TakeDamage(new CTakeDamageInfo(null, null, 10, 0));
             player.TakeDamage(new CTakeDamageInfo(null, null, 100, 0));
             Engine.Step();
@@ -105,8 +104,12 @@ namespace Tests
             World.New();
             var probe = NewProbe();
             logic_relay relay = E<logic_relay>("logic_relay", "targetname", "relay", "hammerid", "1", "OnTrigger", "probe,Hit,,1,-1", "OnSpawn", To("spawn"));
+            // Fire-once, a relay goes only once it has fired OnTrigger; unnamed, its own EnableRefire still reaches it.
+            var once = E("logic_relay", "spawnflags", "1", "hammerid", "2", "OnSpawn", "!self,Trigger,,0,-1", "OnTrigger", To("once"));
+            E("logic_relay", "hammerid", "3", "OnSpawn", "!self,Trigger,,0,-1", "OnSpawn", "!self,Trigger,,0.5,-1", "OnTrigger", To("again"));
             Engine.Run(0.1f);
-            Assert.Equal(new[] { "spawn" }, Said(probe));
+            Assert.Equal(new[] { "spawn", "once", "again" }, Said(probe));
+            Assert.True(once == null);
 
             // While waiting to refire a Trigger is dropped; CancelPending drops the queued output and the wait.
             foreach (string[] inputs in new[] { new[] { "Trigger", "Trigger" }, new[] { "Trigger", "CancelPending", "Trigger", "EnableRefire", "Trigger" },
@@ -115,7 +118,7 @@ namespace Tests
                 foreach (string input in inputs) Send(relay, input);
                 Engine.Run(1.1f);
             }
-            Assert.Equal(4, probe.hits.Count(h => h.input == "Hit"));
+            Assert.Equal((4, 2), (probe.hits.Count(h => h.input == "Hit"), probe.hits.Count(h => h.value == "again")));
             Assert.False(relay.IsDisabled());
         }
 
@@ -131,7 +134,7 @@ namespace Tests
             var timer = E("logic_timer", "targetname", "timer", "hammerid", "4", "OnUser1", To("timer"));
             Engine.Step();
 
-            foreach (var (e, input, value) in new[] { (branch, "Test", null), (branch, "SetValue", "0"), (branch, "ToggleTest", null), (branch, "SetValueTest", "0"),
+            foreach (var (e, input, value) in new[] { (branch, "Test", null), (branch, "SetValue", "0"), (branch, "ToggleTest", null), (branch, "SetValueTest", "0"), (branch, "SetValueTest", "true"),
                 (compare, "SetValueCompare", "7"), (compare, "SetValue", "5"), (compare, "Compare", null), (compare, "SetCompareValue", "6"), (compare, "Compare", null),
                 (counter, "Add", "2"), (counter, "Add", "9") })
             {
@@ -140,7 +143,7 @@ namespace Tests
             }
             SourceEntitySystem.EventQueue.AddEvent(timer, "FireUser1", 0f, null, null);
             Engine.Run(0.04f);
-            Assert.Equal(new[] { "true", "true", "false", "7", "gt", "eq", "5", "lt", "5", "max", "10", "timer" }, Said(probe));
+            Assert.Equal(new[] { "true", "true", "false", "true", "7", "gt", "eq", "5", "lt", "5", "max", "10", "timer" }, Said(probe));
             Assert.DoesNotContain(World.log, l => l.StartsWith("Error") || l.StartsWith("Exception"));
         }
 
@@ -149,24 +152,30 @@ namespace Tests
         {
             World.New();
             var probe = NewProbe();
-            NewProbe("tpl", "origin", "8 0 0");
+            NewProbe("tpl", "origin", "8 0 0", "spawnflags", "4", "hammerid", "2", "OnUser1", To("copy"));
             E("point_template", "targetname", "pt", "Template16", "tpl");
-            var maker = E("env_entity_maker", "EntityTemplate", "pt", "origin", "100 0 0", "hammerid", "3", "OnEntitySpawned", To("spawned"));
-            E("info_target", "targetname", "spot", "origin", "0 200 0");
+            var maker = E("env_entity_maker", "EntityTemplate", "pt", "origin", "100 0 0", "hammerid", "3", "OnEntitySpawned", To("spawned"), "OnUser1", "tpl,FireUser1,,0,-1");
+            var spot = E("info_target", "targetname", "spot", "angles", "0 90 0");
             Engine.Step();
             Assert.Null(GameObject.Find("tpl"));
 
+            // At the maker, and at the target (standing at the world origin) turned as it is.
             Send(maker, "ForceSpawn");
             Send(maker, "ForceSpawnAtEntityOrigin", "spot");
             Engine.Step();
             var copies = Object.FindObjectsOfType<Probe>().Where(p => p.name.StartsWith("SPAWNED_")).ToArray();
-            Assert.Equal(new[] { Map(108, 0, 0), Map(8, 200, 0) }, copies.Select(c => c.transform.position));
-            Assert.Equal(new[] { "spawned", "spawned" }, Said(probe));
+            Assert.Equal(Map(108, 0, 0), copies[0].transform.position);
+            Assert.True(Vector3.Distance(spot.transform.rotation * Map(8, 0, 0), copies[1].transform.position) < 1e-4f);
+            Assert.True(Quaternion.Angle(spot.transform.rotation, copies[1].transform.rotation) < 0.1f);
 
-            // The copies are live entities under the template's name.
+            // The copies are live entities under the template's name with its keys and outputs; the stored templates answer nothing.
+            Send(maker, "FireUser1");
+            Engine.Run(0.04f);
+            Assert.Equal(new[] { "spawned", "spawned", "copy", "copy" }, Said(probe));
+            Assert.True(copies.All(c => c.HasSpawnFlags(4)));
             SourceEntitySystem.EventQueue.AddEvent(copies[1], "Hit", 0f, null, null);
             Engine.Step();
-            Assert.Single(copies[1].hits);
+            Assert.Equal((0, 1), (copies[0].hits.Count, copies[1].hits.Count));
         }
 
         [Fact]
@@ -182,12 +191,12 @@ namespace Tests
             float Off(float x, float y) => Vector3.Distance(train.transform.position, Map(x, y, 50));
 
             Engine.Step();
-            Send(a.m_pnext, "EnableAlternativePath");
+            Send(a.m_pnext, "EnableAlternatePath");
             Engine.Run(1.5f);
             Assert.True(Off(64, 64) < 0.2f);
 
             Send(train, "TeleportToPathTrack", "a");
-            Send(a.m_pnext, "DisableAlternativePath");
+            Send(a.m_pnext, "DisableAlternatePath");
             Send(train, "Stop");
             Engine.Run(0.3f);
             Assert.True(Off(0, 0) < 0.01f);
@@ -281,15 +290,20 @@ namespace Tests
                 "OnStartTouch", To("start"), "OnStartTouchAll", To("all"), "OnEndTouch", To("end"), "OnEndTouchAll", To("endall"));
             B(Zone(10), "trigger_hurt", "damage", "-10", "hammerid", "2", "OnHurtPlayer", To("heal"));
             B(Zone(15), "trigger_hurt", "damage", "10", "damagetype", "262144");
+            var gone = B(Zone(5), "test_probe");
             var player = Rig.Player(Vector3.zero);
             void At(float z, float seconds) { player.transform.position = new Vector3(0, 1, z); Engine.Run(seconds); }
 
             // 20 a second, a round each 0.5 s: 10, then doubled and capped at 30 a second: 15, 15.
-            At(5, 1.1f);
+            // A toucher destroyed before the player costs the player no round, with another toucher after it.
+            At(5, 0.3f);
+            B(Zone(5), "test_probe", "health", "100").m_takeDamage = 2;
+            Send(gone, "Kill");
+            Engine.Run(0.8f);
             Assert.Equal(60, player.GetHealth());
             At(10, 1.1f);
             Assert.Equal(75, player.GetHealth());
-            Assert.Equal(new[] { "start", "all", "hurt", "hurt", "hurt", "end", "endall", "heal", "heal", "heal" }, Said(probe));
+            Assert.Equal(new[] { "start", "all", "start", "hurt", "start", "hurt", "hurt", "end", "heal", "heal", "heal" }, Said(probe));
 
             // Radiation hurts on its own timer; leaving before it has hurt costs half a second's damage.
             At(15, 0.02f);
@@ -343,31 +357,31 @@ namespace Tests
             var light = E<BaseLight>("light", "targetname", "lamp", "_light", "255 128 0 200", "style", "10");
             var off = E<BaseLight>("light", "_light", "255 255 255 255", "spawnflags", "1");
             var spot = E<BaseLight>("light_spot", "_light", "255 255 255 255", "_inner_cone", "30", "_cone", "45", "pitch", "-45");
+            var zn = E<BaseLight>("light", "_light", "255 255 255 255", "pattern", "zn");
             float full = 200 / 255f * 3f;
             Assert.Equal((new Color(1, 128 / 255f, 0, 1), full, false), (light.light.color, light.light.intensity, off.light.enabled));
-            Assert.Equal((LightType.Spot, 30f, 75f, 0.75f, 45f), (spot.light.type, spot.light.range, spot.light.spotAngle, spot.light.intensity, spot.transform.eulerAngles.x));
+            Assert.Equal((LightType.Spot, off.light.range, 75f, 0.75f, 45f), (spot.light.type, spot.light.range, spot.light.spotAngle, spot.light.intensity, spot.transform.eulerAngles.x));
 
-            // Style 10 is "mmam…": 'm' gives 0.96 of the full intensity and 'a' none, a letter each 0.1 s.
+            // Style 10 is "mmam…": 'm' gives the full intensity and 'a' none, a letter each 0.1 s; "zn" gives 2 and 1 + 1/13 of it.
             // Off, the pattern holds; on again, it restarts at its first letter.
             Engine.Run(0.05f);
-            foreach (var (input, time, on, step) in new[] { ("", 0.1f, true, 0.96f), ("", 0.1f, true, 0.96f), ("", 0.1f, true, 0f), ("", 0.1f, true, 0.96f),
-                ("TurnOff", 0.3f, false, 0.96f), ("TurnOn", 0.2f, true, 0.96f) })
+            foreach (var (input, time, on, step, z) in new[] { ("", 0.1f, true, 1f, 2f), ("", 0.1f, true, 1f, 14 / 13f), ("", 0.1f, true, 0f, 2f), ("", 0.1f, true, 1f, 14 / 13f),
+                ("TurnOff", 0.3f, false, 1f, 14 / 13f), ("TurnOn", 0.2f, true, 1f, 14 / 13f) })
             {
                 if (input != "") Send(light, input);
                 Engine.Run(time);
-                Assert.Equal((on, step * full), (light.light.enabled, light.light.intensity));
+                Assert.Equal((on, step * full, z * 3f), (light.light.enabled, light.light.intensity, zn.light.intensity));
             }
         }
 
         [Fact]
-        public void SkyCameraFollowsTheCurrentCameraScaledDown()
+        public void SkyCameraFollowsTheMainCameraScaledDown()
         {
             World.New();
             var sky = E<sky_camera>("sky_camera", "scale", "16", "origin", "0 0 160");
-            Camera cam = new GameObject("view").AddComponent<Camera>();
+            Camera cam = new GameObject("view") { tag = "MainCamera" }.AddComponent<Camera>();
             cam.transform.position = new Vector3(16, 0, 32);
             cam.transform.eulerAngles = new Vector3(0, 45, 0);
-            cam.Render();
             Engine.Run(0.1f);
             Assert.Equal((new Vector3(1, 0, 2) + Map(0, 0, 160), 45f), (sky.transform.position, Mathf.Round(sky.transform.eulerAngles.y)));
             Assert.Equal((0f, CameraClearFlags.Depth), (cam.depth, cam.clearFlags));

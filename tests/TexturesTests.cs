@@ -98,10 +98,11 @@ namespace Tests
             var model = new GameObject("model0");
             model.transform.SetParent(map.modelsRoot.transform, false);
             MeshRenderer piece = Piece(model), staticPiece = Piece(model, true), prop = Piece(map.propsRoot);
-            var lightmap = new Texture2D(1, 1) { name = "test_lightmap" };
+            var lightmap = new Texture2D(1, 1) { name = "other_lightmap" };
             Engine.BuildScene(() =>
             {
                 var loader = new GameObject("lightmap").AddComponent<LoadLightmap>();
+                loader.map = map.root;
                 loader.lightmapcolor = lightmap;
                 loader.Scale = 0.5f;
             });

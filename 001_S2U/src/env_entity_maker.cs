@@ -49,7 +49,7 @@ public class env_entity_maker : CBaseEntity {
 
     }
 
-    public void SpawnEntity(SourceVector3 vecAlternateOrigin, SourceVector3 vecAlternateAngles) {
+    public void SpawnEntity(SourceVector3? vecAlternateOrigin, SourceVector3 vecAlternateAngles) {
 
         var maker = FindTemplate();
 
@@ -60,10 +60,9 @@ public class env_entity_maker : CBaseEntity {
         Vector3 vecOrigin = this.GetAbsOrigin();
         Vector3 vecAngles = this.GetAbsAngles();
 
-        // A zero origin means "use my own transform", so a spawn requested exactly at the world
-        // origin falls back to the maker's position.
-        if ((Vector3)vecAlternateOrigin != Vector3.zero) {
-            vecOrigin = vecAlternateOrigin;
+        // No origin means "use my own transform"; any given origin, the world origin too, is used.
+        if (vecAlternateOrigin != null) {
+            vecOrigin = vecAlternateOrigin.Value;
             vecAngles = vecAlternateAngles;
         }
 
@@ -103,7 +102,7 @@ public class env_entity_maker : CBaseEntity {
             m_pOutputOnFailedSpawn.FireOutput(this, this);
             return;
         }
-        SpawnEntity(Vector3.zero, SourceVector3.zero);
+        SpawnEntity(null, SourceVector3.zero);
 
     }
     [DEFINE_INPUTFUNC(SourceFieldTypes.FIELD_STRING, "ForceSpawnAtEntityOrigin")]

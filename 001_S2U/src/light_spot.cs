@@ -17,8 +17,6 @@ public class light_spot : BaseLight
 		base.OnEntityLoaded(loadedFromEditor, game, bspVersion);
 
 		light.type = LightType.Spot;
-		// The inner cone angle is used as the range.
-		light.range = m_innerCone;
 		// For example, inner 30 plus outer 45 gives a spot angle of 75.
 		light.spotAngle = m_cone + m_innerCone;
         light.intensity /= 4f;

@@ -35,13 +35,6 @@ public class logic_relay : CBaseEntity
         base.Think();
 
         m_OnSpawn.FireOutput(this, this);
-
-        // With the remove flag the relay is destroyed after OnSpawn, so a later Trigger cannot
-        // reach it.
-        if (HasSpawnFlags(SF_REMOVE_ON_FIRE))
-        {
-            GameObject.Destroy(gameObject);
-        }
     }
 
     public bool IsDisabled()

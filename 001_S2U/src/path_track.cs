@@ -203,22 +203,19 @@ public class path_track : CBaseEntity
         m_OnTeleport.FireOutput(null, this);
     }
 
-    /// <summary>
-    /// Map inputs use these "Alternative" strings, not the method names.
-    /// </summary>
-    [DEFINE_INPUTFUNC(SourceFieldTypes.FIELD_VOID, "ToggleAlternativePath")]
+    [DEFINE_INPUTFUNC(SourceFieldTypes.FIELD_VOID, "ToggleAlternatePath")]
     private void InputToggleAlternatePath(inputdata_t inputdata)
     {
         ToggleAlternatePath();
     }
 
-    [DEFINE_INPUTFUNC(SourceFieldTypes.FIELD_VOID, "EnableAlternativePath")]
+    [DEFINE_INPUTFUNC(SourceFieldTypes.FIELD_VOID, "EnableAlternatePath")]
     private void InputEnableAlternatePath(inputdata_t inputdata)
     {
         EnableAlternatePath();
     }
 
-    [DEFINE_INPUTFUNC(SourceFieldTypes.FIELD_VOID, "DisableAlternativePath")]
+    [DEFINE_INPUTFUNC(SourceFieldTypes.FIELD_VOID, "DisableAlternatePath")]
     private void InputDisableAlternatePath(inputdata_t inputdata)
     {
         DisableAlternatePath();

@@ -116,15 +116,11 @@ public class BaseLight : CBaseEntity
     {
         //Lowercase and uppercase letters map to the same value.
         var c = (lightChar % 32) - 1;
-        // 'm' is raised to the same level as 'z'.
-        if (c == 12)
-            c = 25;
 
-        // Integer division happens before the divide by 100. For example, c = 13 gives 50, so 0.5
-        // of startIntensity, and c = 25 gives 96, so 0.96.
-        float light_level = (c * 100) / alphabetCount;
+        // 'a' is dark, 'm' (c = 12) is startIntensity and 'z' (c = 25) twice it, in even steps
+        // between: c = 13 gives 1 + 1/13 of startIntensity.
+        float light_level = c <= 12 ? c / 12f : 1f + (c - 12) / 13f;
 
-        light_level /= 100.0f;
         light_level *= startIntensity;
 
         light.intensity = light_level;

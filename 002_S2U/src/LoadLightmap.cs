@@ -127,9 +127,9 @@ public class LoadLightmap : MonoBehaviour
 
 	void Start ()
 	{
-        // Overwrites any assigned map. If no object has the derived name, map is null and
+        // An assigned map stays. Otherwise, if no object has the derived name, map is null and
         // SetLightmap does nothing.
-        if (lightmapcolor != null)
+        if (map == null && lightmapcolor != null)
             map = GameObject.Find(lightmapcolor.name.Replace("_lightmap", ""));
         if (!SetLightmapOnStart)
             return;

@@ -39,19 +39,22 @@ namespace S2U
 					// several copies; an empty slot is skipped.
 					while((pEntity = SourceEntitySystem.FindEntityByName(pEntity, m_iszTemplateEntityNames[i])) != null)
 					{
-						// A copy made here registers under the same name; it is not a template.
+						// A copy made here leaves the entity list at once; it is not a template.
 						if(m_hTemplateEntities.Contains(pEntity))
 							continue;
 						GameObject hNew = GameObject.Instantiate(pEntity.gameObject);
 						// The stored copy stays inactive and only serves as the source for
-						// CreateInstance.
+						// CreateInstance: it holds the entity's keys and outputs and answers no input.
 						hNew.SetActive(false);
+						CopyEntityData(pEntity, hNew.GetComponent<CBaseEntity>());
+						SourceEntitySystem.RemoveEntity(hNew.GetComponent<CBaseEntity>());
 
 						m_hTemplateEntities.Add(hNew.GetComponent<CBaseEntity>());
 
 						if(!HasSpawnFlags(SF_POINTTEMPLATE_DONTREMOVETEMPLATEENTITIES))
 						{
 							pEntity.gameObject.SetActive(false);
+							SourceEntitySystem.RemoveEntity(pEntity);
 						}
 					}
 				}
@@ -105,13 +108,28 @@ namespace S2U
 				Vector3 pos = new Vector3(vec.x, vec.y, vec.z);
 
 
-				// Only the position is taken from the matrix; the copy keeps the rotation it was
-				// instantiated with.
+				// The copy takes the position and the rotation of the matrix, then the keys and
+				// outputs of its template.
 				comp.transform.position = pos;
+				comp.transform.rotation = Quaternion.LookRotation(mat.MultiplyVector(Vector3.forward), mat.MultiplyVector(Vector3.up));
 				comp.gameObject.SetActive(true);
+				CopyEntityData(m_hTemplateEntities[i], (CBaseEntity)comp);
 
 				comp.gameObject.name = "SPAWNED_" + m_hTemplateEntities[i].transform.name;
 			}
+		}
+
+		/// <summary>
+		/// Gives an awake copy the keyvalues of the entity, which fill its keyfields, and outputs of
+		/// its own with the same connections.
+		/// </summary>
+		static void CopyEntityData(CBaseEntity from, CBaseEntity to) {
+			foreach(var keyvalue in from.keyvalues)
+				to.keyvalues[keyvalue.Key] = keyvalue.Value;
+			foreach(var output in from.entityOutputs)
+				to.entityOutputs[output.Key] = new SourceOutput { m_outputName = output.Value.m_outputName, m_outputElements = output.Value.m_outputElements.ConvertAll(e =>
+					new SourceOutputElement { target = e.target, input = e.input, parameterOverride = e.parameterOverride, delay = e.delay, fireOnce = e.fireOnce }) };
+			to.LoadOutputs();
 		}
 	}
 }

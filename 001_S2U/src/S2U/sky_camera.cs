@@ -52,19 +52,20 @@ namespace S2U
 
 		void TryGetNewCam()
 		{
-			// Camera.current is only set while a camera renders, so this may find nothing and is
-			// retried each LateUpdate.
-			if(Camera.current != null && Camera.current != skyCamera)
+			// Camera.current is only set while a camera renders; otherwise the main camera is
+			// followed. With neither, this is retried each LateUpdate.
+			Camera current = Camera.current != null ? Camera.current : Camera.main;
+			if(current != null && current != skyCamera)
 			{
-				if(Camera.current.gameObject.name == "SceneCamera") // Ugly. I know.
+				if(current.gameObject.name == "SceneCamera") // Ugly. I know.
 				{
 					// The editor scene view camera is pushed above everything instead of being
 					// followed.
-					Camera.current.depth = 9999;
+					current.depth = 9999;
 					return;
 				}
 
-				OnChangeCamera(Camera.current);
+				OnChangeCamera(current);
 			}
 		}
 

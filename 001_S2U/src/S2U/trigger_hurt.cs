@@ -168,9 +168,9 @@ namespace S2U
 				}
 				else
 				{
-					// Removing inside the forward loop shifts the next entry into index i, and it
-					// is skipped this round.
-					m_hTouchingEntities.Remove(pEntity);
+					// Removing inside the forward loop shifts the next entry into index i, so i
+					// steps back to hurt it this round.
+					m_hTouchingEntities.RemoveAt(i--);
 				}
 			}
 

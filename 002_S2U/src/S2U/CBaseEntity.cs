@@ -590,7 +590,7 @@ namespace S2U
 
         /// <summary>
         /// DAMAGE_NO ignores the hit. DAMAGE_EVENTS_ONLY returns before health changes. Damage is
-        /// cut to a whole number first, so 7.9 removes 7. Health of 0 or less kills.
+        /// taken as given, so 7.9 removes 7.9. Health of 0 or less kills.
         /// </summary>
         int OnTakeDamage(CTakeDamageInfo info)
         {
@@ -604,7 +604,7 @@ namespace S2U
                 return (int)TakeDamageSettings.DAMAGE_EVENTS_ONLY;
             }
 
-            health -= (int)info.GetDamage();
+            health -= info.GetDamage();
 
             if (health <= 0)
             {

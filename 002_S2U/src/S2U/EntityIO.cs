@@ -79,6 +79,7 @@ namespace S2U
     public class SourceOutputElement
     {
         public string target = "";
+        public CBaseEntity targetEntity;
         public string input = "";
         public string parameterOverride = "";
         public float delay;

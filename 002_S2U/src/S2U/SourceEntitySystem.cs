@@ -69,13 +69,13 @@ namespace S2U
             }
 
             /// <summary>
-            /// Builds a one-shot output aimed at the target's current targetname. Any entity
-            /// sharing that name when the delay ends also receives it. The target must not be null.
+            /// Builds a one-shot output aimed at the target itself, named or not; no other entity
+            /// receives it. The target must not be null.
             /// </summary>
             public static void AddEvent(CBaseEntity target, string action, float fireDelay, CBaseEntity pActivator, CBaseEntity pCaller, int outputID = 0)
             {
                 SourceOutputElement elem = new SourceOutputElement();
-                elem.target = target.targetName;
+                elem.targetEntity = target;
                 elem.input = action;
                 elem.fireOnce = true;
 
@@ -121,6 +121,12 @@ namespace S2U
                     yield break;
                 }
 
+                // Marked when queued, so it is delivered once however often it is fired.
+                if (args.fireOnce)
+                {
+                    args.firedCompletely = true;
+                }
+
                 yield return new WaitForSeconds(args.delay + flDelay);
 
                 // Cancelled.
@@ -138,19 +144,13 @@ namespace S2U
                 }
 
                 CBaseEntity targetEntity = null;
+                if (args.targetEntity != null) args.targetEntity.FireInput(args, parameter, pActivator, pCaller);
                 // Each call resumes after the previous match, so every entity with this targetname
                 // gets the input once. Names starting with '!' return null from the second call
                 // on, so they fire at most once.
                 while ((targetEntity = FindEntityByName(targetEntity, args.target, pCaller, pActivator, pCaller)) != null)
                 {
                     targetEntity.FireInput(args, parameter, pActivator, pCaller);
-                }
-
-                // Marked only after firing. Any copies of the same element that were already
-                // waiting still fire.
-                if (args.fireOnce)
-                {
-                    args.firedCompletely = true;
                 }
             }
         }

@@ -187,10 +187,9 @@ namespace S2U
                 case SourceFieldTypes.FIELD_CHARACTER:
                     charVal = Convert.ToChar(data);
                     break;
-                // True only when the data is exactly the string "1". The boxed bool true, the int
-                // 1 and "true" all give false.
+                // True for "1", "true" (in any case), the boxed bool true and the number 1.
                 case SourceFieldTypes.FIELD_BOOLEAN:
-                    bVal = "1".Equals(data);
+                    bVal = Convert.ToString(data, CultureInfo.InvariantCulture).ToLower() is "1" or "true";
                     break;
                 case SourceFieldTypes.FIELD_VECTOR:
                     vecVal = (Vector3)ConvertUtils.StringToVector(data.ToString());
