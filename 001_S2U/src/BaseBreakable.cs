@@ -20,7 +20,7 @@ public abstract class BaseBreakable : CBaseEntity
     SourceOutput m_OnHealthChanged;
     [DEFINE_OUTPUT("OnBreak")]
     SourceOutput m_OnBreak;
-    public override void SetHealth(int targetHealth)
+    public override void SetHealth(float targetHealth)
     {
         base.SetHealth(targetHealth);
         // Fires after the base has applied the new health.

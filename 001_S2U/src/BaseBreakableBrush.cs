@@ -80,14 +80,14 @@ public class BaseBreakableBrush : BaseBreakable
     /// <summary>
     /// The health is capped first; the base then stores it and fires OnHealthChanged.
     /// </summary>
-    public override void SetHealth(int targetHealth)
+    public override void SetHealth(float targetHealth)
     {
         // Health is clamped to the cap; for example with a max of 50, SetHealth(80) gives 50.
         if (targetHealth > m_maximumHealth)
             health = m_maximumHealth;
         else
             health = targetHealth; //get target health instead.
-        base.SetHealth((int)health);
+        base.SetHealth(health);
 
         // Break fires each time health is set to zero or below, not just the first time.
         if (health <= 0)
