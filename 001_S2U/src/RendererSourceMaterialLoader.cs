@@ -11,12 +11,12 @@ public class RendererSourceMaterialLoader : MonoBehaviour {
 
 	void Load()
 	{
-		// Ensures a trailing slash before joining with the material name; backslashes are turned
-		// into forward slashes afterwards.
+		// Backslashes are turned into forward slashes first, then a trailing slash is ensured
+		// before joining with the material name.
+		cdFolder = cdFolder.Replace("\\", "/");
+
 		if (!cdFolder.EndsWith("/"))
 			cdFolder += "/";
-
-		cdFolder = cdFolder.Replace("\\", "/");
 
 		if (renderer == null)
 			renderer = GetComponent<Renderer>();

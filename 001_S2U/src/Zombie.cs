@@ -112,9 +112,10 @@ public class Zombie : CBaseEntity
 	{
 		if (!isAlive) return;
 
-		base.TakeDamage(info);
-
+		// Alerted before the damage, so a killing hit leaves EventKilled's DeadThink in place.
 		OnAlerted();
+
+		base.TakeDamage(info);
 
 		if (isAlive)
 		{
@@ -143,7 +144,7 @@ public class Zombie : CBaseEntity
 		GetComponent<BoxCollider>().enabled = false;
 		
 		SetThink(DeadThink);
-		SetNextThink(0.2f);
+		SetNextThink(Time.time + 0.2f);
 	}
 
 	void UnawareThink()
@@ -210,7 +211,7 @@ public class Zombie : CBaseEntity
 			}
 		}
 
-		SetNextThink(0.2f);
+		SetNextThink(Time.time + 0.2f);
 	}
 
 	public void OnWokeUp()

@@ -93,8 +93,8 @@ public class func_tracktrain : BaseTrain {
         var teleportTargetName = inputdata.value.String;
         var teleportDest = SourceEntitySystem.FindEntityByName(null, teleportTargetName);
 
-        if (teleportDest != null) {
-            // The "as" cast gives null when the named entity is not a path_track.
+        // An entity of that name that is not a path_track is passed over.
+        if (teleportDest is path_track) {
             TeleportToPathTrack(teleportDest as path_track);
         }
     }

@@ -211,7 +211,7 @@ public class math_counter : CBaseEntity
         // skips the base handler.
         if (ConvertUtils.StringEquals(key, "startvalue"))
         {
-            m_OutValue.Init(SourceFieldTypes.FIELD_FLOAT, Convert.ToInt32(value));
+            m_OutValue.Init(SourceFieldTypes.FIELD_FLOAT, ConvertUtils.ToFloat(value));
             return true;
         }
 

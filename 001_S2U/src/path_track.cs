@@ -142,8 +142,8 @@ public class path_track : CBaseEntity
 
     public path_track GetPrevious()
     {
-        // Same test as GetNext, so an active alternate is returned in both directions.
-        if (m_paltpath && HasSpawnFlags(PathTrackEnums.SF_PATH_ALTERNATE) && !HasSpawnFlags(PathTrackEnums.SF_PATH_ALTREVERSE))
+        // The alternate wins going backward only with ALTERNATE and ALTREVERSE both set.
+        if (m_paltpath && HasSpawnFlags(PathTrackEnums.SF_PATH_ALTERNATE) && HasSpawnFlags(PathTrackEnums.SF_PATH_ALTREVERSE))
             return m_paltpath;
         return m_pprevious;
     }

@@ -61,14 +61,14 @@ public class ObservableDictionary<TKey, TValue> : Dictionary<TKey, TValue>, INot
 
             if (keyExists)
             {
-                OnKeyValueChanged(new KeyValueChangedArgs(NotifyCollectionChangedAction.Replace, key.ToString(), value.ToString()));
+                OnKeyValueChanged(new KeyValueChangedArgs(NotifyCollectionChangedAction.Replace, key.ToString(), value?.ToString()));
                 // The index is the key's position in the current key enumeration order. Building
                 // it copies every key on each change.
                 OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, newItem, oldItem, this.Keys.ToList().IndexOf(key)));
             }
             else
             {
-                OnKeyValueChanged(new KeyValueChangedArgs(NotifyCollectionChangedAction.Add, key.ToString(), value.ToString()));
+                OnKeyValueChanged(new KeyValueChangedArgs(NotifyCollectionChangedAction.Add, key.ToString(), value?.ToString()));
                 OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, newItem, this.Keys.ToList().IndexOf(key)));
                 // Count is reported only when a key is added. A replace leaves it unchanged.
                 OnPropertyChanged(new PropertyChangedEventArgs("Count"));
@@ -87,7 +87,7 @@ public class ObservableDictionary<TKey, TValue> : Dictionary<TKey, TValue>, INot
             var item = new KeyValuePair<TKey, TValue>(key, value);
 
             base.Add(key, value);
-            OnKeyValueChanged(new KeyValueChangedArgs(NotifyCollectionChangedAction.Add, key.ToString(), value.ToString()));
+            OnKeyValueChanged(new KeyValueChangedArgs(NotifyCollectionChangedAction.Add, key.ToString(), value?.ToString()));
             OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item, this.Keys.ToList().IndexOf(key)));
 
             OnPropertyChanged(new PropertyChangedEventArgs("Count"));
@@ -102,8 +102,10 @@ public class ObservableDictionary<TKey, TValue> : Dictionary<TKey, TValue>, INot
         {
             // base[key] equals tValue, which was just read.
             var item = new KeyValuePair<TKey, TValue>(key, base[key]);
+            // The index is taken before the key leaves the dictionary.
+            var index = this.Keys.ToList().IndexOf(key);
             var results = base.Remove(key);
-            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, item, this.Keys.ToList().IndexOf(key)));
+            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, item, index));
             OnPropertyChanged(new PropertyChangedEventArgs("Count"));
             return results;
         }

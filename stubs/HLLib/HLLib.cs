@@ -50,11 +50,8 @@ public static class HLLib
     static readonly Dictionary<IntPtr, Item> items = new Dictionary<IntPtr, Item>();
     static uint nextPackageId;
     static long nextItemHandle = 1;
-    // The bound package of each thread (stored as id + 1, so a new thread starts with none): the
-    // package finalizers bind, close and delete on the finalizer thread without unbinding the
-    // package that the game's own thread is using.
-    [ThreadStatic] static uint boundSlot;
-    static uint bound { get => boundSlot - 1; set => boundSlot = value + 1; }
+    // The one bound package of the library, whatever thread binds it.
+    static uint bound = NoPackage;
     static string lastError = "";
 
     public static bool initialized { get; private set; }
@@ -130,14 +127,13 @@ public static class HLLib
         }
     }
 
-    /// <summary>Binds a package as the target of later calls. An unknown id unbinds, so the
-    /// close that usually follows does not act on some other package.</summary>
+    /// <summary>Binds a package as the target of later calls. An unknown id fails and leaves the
+    /// bound package as it was.</summary>
     public static bool hlBindPackage(uint packageID)
     {
         lock (sync)
         {
             if (packages.ContainsKey(packageID)) { bound = packageID; return true; }
-            bound = NoPackage;
             return Fail("Invalid package.");
         }
     }

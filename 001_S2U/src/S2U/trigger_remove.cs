@@ -19,6 +19,7 @@ namespace S2U
 			base.Touch(collider);
 
 			// Removes any entity that touches it, including players.
+			m_OnRemove.FireOutput(collider, this);
 			Destroy(collider.gameObject);
 		}
 	}

@@ -369,18 +369,20 @@ namespace VTFLibrary
                 uint imageSize = this.GetSize();
 
                 
-                byte[] dataTestArray = new byte[this.ComputeImageSize(this.GetWidth(), this.GetHeight(), this.GetDepth(), this.GetMipmapCount(), this.GetFormat()) - dataOffset];
+                byte[] dataTestArray = new byte[this.GetWidth() * this.GetHeight() * 4];
 
-                // Reads exactly dataTestArray.Length bytes from the native pointer. The native
-                // buffer must hold at least that many bytes, or the copy reads past it.
-                Marshal.Copy(this.GetData(), dataTestArray, 0, dataTestArray.Length);
+                // The first image, whatever its format, is converted to RGBA8888 in a native
+                // buffer of exactly dataTestArray.Length bytes, then copied out.
+                IntPtr rgba8888Data = Marshal.AllocHGlobal(dataTestArray.Length);
+                this.ConvertToRGBA888(this.GetData(), rgba8888Data);
+                Marshal.Copy(rgba8888Data, dataTestArray, 0, dataTestArray.Length);
+                Marshal.FreeHGlobal(rgba8888Data);
 
                 dataTestArray = FlipImageUnityVer(dataTestArray);
 
-                // The texture is created as DXT5 with no mip chain, so LoadRawTextureData expects
-                // one DXT5 level of 16 bytes per 4x4 block. For example, 512x512 gives 128*128
-                // blocks * 16 = 262144 bytes, and an array with fewer bytes is rejected by Unity.
-                Texture2D finalTexture = new Texture2D((int)this.GetWidth(), (int)this.GetHeight(), TextureFormat.DXT5, false);
+                // The texture is created as RGBA32 with no mip chain, so LoadRawTextureData expects
+                // 4 bytes a pixel. For example, 512x512 gives 1048576 bytes.
+                Texture2D finalTexture = new Texture2D((int)this.GetWidth(), (int)this.GetHeight(), TextureFormat.RGBA32, false);
                 finalTexture.LoadRawTextureData(dataTestArray);
                 // Uploads the CPU-side pixels to the GPU. Without this call the loaded bytes are
                 // not shown when the texture is drawn.

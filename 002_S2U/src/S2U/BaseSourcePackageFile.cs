@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using UnityEngine;
 using static HLLib;
@@ -44,14 +45,14 @@ namespace S2U
 		}
 
 		/// <summary>
-		/// Binds its own ID before closing and deleting so a package bound elsewhere is not the one
-		/// released.
+		/// Packages whose finalizer has run. The bound package is one for the whole library, so the
+		/// collector's thread leaves it alone and Focus releases them on the game's thread.
 		/// </summary>
+		protected static readonly ConcurrentQueue<uint> finalizedPackages = new ConcurrentQueue<uint>();
+
 		~BaseSourcePackageFile()
 		{
-			hlBindPackage(packageID);
-			hlPackageClose();
-			hlDeletePackage(packageID);
+			finalizedPackages.Enqueue(packageID);
 		}
 
 		public void EndMount()
@@ -132,6 +133,14 @@ namespace S2U
 
 		public void Focus()
 		{
+			// Each finalized package binds its own ID before closing and deleting, so a package
+			// bound elsewhere is not the one released; an ID that is not a package is passed over.
+			while(finalizedPackages.TryDequeue(out uint finalized))
+			{
+				if(!hlBindPackage(finalized)) continue;
+				hlPackageClose();
+				hlDeletePackage(finalized);
+			}
 			if(isFocused) return;
 			hlBindPackage(packageID);
 		}

@@ -255,12 +255,12 @@ namespace S2U
             // If we have some ammo in primary clip, we're good.
             if (m_iClip1 > 0)
                 return true;
-            // Reserve counts must exceed 1, not 0, for the weapon to count as having ammo.
-            if (player.GetAmmoCount(m_iPrimaryAmmoType) > 1)
+            // Any reserve round counts as having ammo.
+            if (player.GetAmmoCount(m_iPrimaryAmmoType) > 0)
                 return true;
             if (m_iClip2 > 0)
                 return true;
-            if (player.GetAmmoCount(m_iSecondaryAmmoType) > 1)
+            if (player.GetAmmoCount(m_iSecondaryAmmoType) > 0)
                 return true;
 
             return false;
@@ -464,8 +464,16 @@ namespace S2U
         // see HasPrimaryAmmo()
         public bool HasSecondaryAmmo()
         {
+            if (UsesClipsForAmmo2() && m_iClip2 > 0)
+                return true;
+
             var pOwner = GetOwner();
-            if (pOwner && pOwner.GetAmmoCount(m_iSecondaryAmmoType) > 0)
+            if (pOwner)
+            {
+                if (pOwner.GetAmmoCount(m_iSecondaryAmmoType) > 0)
+                    return true;
+            }
+            else if (GetSecondaryAmmoCount() > 0)
                 return true;
 
             return false;

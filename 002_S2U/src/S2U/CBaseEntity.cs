@@ -254,7 +254,10 @@ namespace S2U
             // registered.
             if(!string.IsNullOrEmpty(m_parent))
             {
-                transform.parent = SourceEntitySystem.FindEntityByName(null, m_parent, null, null, null).transform;
+                // A parent name that matches no entity leaves the entity unparented.
+                CBaseEntity parentEntity = SourceEntitySystem.FindEntityByName(null, m_parent, null, null, null);
+                if(parentEntity != null)
+                    transform.parent = parentEntity.transform;
             }
         }
 
@@ -374,7 +377,7 @@ namespace S2U
             SourceOutputElement it = new SourceOutputElement();
             it.input = inputName;
 
-            FireInput(it, Value);
+            FireInput(it, Value, pActivator, pCaller);
         }
 
         /// <summary>
@@ -480,13 +483,14 @@ namespace S2U
 
         /// <summary>
         /// Destroy takes effect at the end of the frame, so the loop below still runs and moves the
-        /// direct children up to this object's parent, keeping them alive.
+        /// direct children up to this object's parent, keeping them alive. It walks a copy of the
+        /// child list, since each move takes a child out of the list.
         /// </summary>
         [DEFINE_INPUTFUNC(SourceFieldTypes.FIELD_VOID, "Kill")]
         public virtual void Kill(inputdata_t inputdata)
         {
             Destroy(gameObject);
-            foreach(Transform transformObject in this.transform)
+            foreach(Transform transformObject in this.transform.Cast<Transform>().ToArray())
             {
                 if(transformObject.transform.parent == this.transform)
                 {
@@ -782,7 +786,7 @@ namespace S2U
 
         public void AddSpawnFlags(int nFlags)
         {
-            if (!HasSpawnFlags(nFlags))
+            if ((m_flags & nFlags) != nFlags)
                 m_flags |= nFlags;
         }
 

@@ -40,9 +40,9 @@ namespace S2U
 			return int.Parse(m_sValue);
 		}
 
-		public uint GEtUint64()
+		public ulong GEtUint64()
 		{
-			return uint.Parse(m_sValue);
+			return ulong.Parse(m_sValue);
 		}
 
 		/// <summary>

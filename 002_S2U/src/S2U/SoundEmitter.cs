@@ -575,7 +575,8 @@ namespace S2U
             {
                 Debug.LogError(string.Format("there are {0} keys and {1} values after deserialization. Make sure that both key and value types are serializable.", keys.Count, values.Count));
             }
-            for (int i = 0; i < keys.Count; i++)
+            // Only whole pairs are added when the counts differ.
+            for (int i = 0; i < keys.Count && i < values.Count; i++)
             {
                 Add(keys[i], values[i]);
             }

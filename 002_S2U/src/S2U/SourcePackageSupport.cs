@@ -11,14 +11,12 @@ namespace S2U
         uint bufferSize;
 
         /// <summary>
-        /// The finalizer binds this package first, because close and delete act on the currently
-        /// bound HLLib package.
+        /// The finalizer leaves the package to Focus, which binds it first on the game's thread,
+        /// because close and delete act on the currently bound HLLib package.
         /// </summary>
         ~SourcePackageFile()
         {
-            HLLib.hlBindPackage(packageID);
-            HLLib.hlPackageClose();
-            HLLib.hlDeletePackage(packageID);
+            finalizedPackages.Enqueue(packageID);
         }
 
         public override void Mount()

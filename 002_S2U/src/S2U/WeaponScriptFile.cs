@@ -81,7 +81,8 @@ namespace S2U
 
 
             //Couldn't find it, so make room for a new one.
-            FileWeaponInfo_t pStart = new FileWeaponInfo_t();
+            // The slot holds the class name at once, so a script that fails to load reuses it.
+            FileWeaponInfo_t pStart = new FileWeaponInfo_t { szClassName = name };
             m_WeaponInfoDatabase.Add(m_WeaponInfoDatabase.Count, pStart);
             return m_WeaponInfoDatabase.Count - 1;
         }

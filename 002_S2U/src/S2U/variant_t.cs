@@ -191,8 +191,9 @@ namespace S2U
                 case SourceFieldTypes.FIELD_BOOLEAN:
                     bVal = Convert.ToString(data, CultureInfo.InvariantCulture).ToLower() is "1" or "true";
                     break;
+                // A vector, as another vector variant holds, is taken as it is; text is parsed.
                 case SourceFieldTypes.FIELD_VECTOR:
-                    vecVal = (Vector3)ConvertUtils.StringToVector(data.ToString());
+                    vecVal = data is Vector3 ? (Vector3)data : (Vector3)ConvertUtils.StringToVector(data.ToString());
                     break;
                 // The text must hold at least two space-separated numbers, e.g. "1.5 2" gives
                 // (1.5, 2, 0). Extra parts are ignored, and fewer than two throw.
@@ -229,8 +230,8 @@ namespace S2U
         }
 
         /// <summary>
-        /// Boxes the current value in its stored type. FIELD_VECTOR and FIELD_POSITION_VECTOR fall
-        /// to the default case and return iszVal, not the vector.
+        /// Boxes the current value in its stored type. Other types, FIELD_MODELNAME among them, fall
+        /// to the default case and return iszVal.
         /// </summary>
         public object GetValueObject()
         {
@@ -248,7 +249,8 @@ namespace S2U
                     return this.iVal;
                 case SourceFieldTypes.FIELD_SHORT:
                     return (short)this.iVal;
-                case SourceFieldTypes.FIELD_MODELNAME:
+                case SourceFieldTypes.FIELD_VECTOR:
+                case SourceFieldTypes.FIELD_POSITION_VECTOR:
                     return this.vecVal;
                 case SourceFieldTypes.FIELD_STRING:
                     return this.iszVal;
@@ -327,9 +329,9 @@ namespace S2U
                         case SourceFieldTypes.FIELD_FLOAT:
                             if (this.iszVal != "")
                             {
-                                // Unlike the vector branch, this parse uses the current culture,
-                                // so "1.5" can fail or misparse under a comma-decimal locale.
-                                this.SetFloat(Convert.ToSingle(this.iszVal));
+                                // Invariant culture, as the vector branch, so "1.5" parses the same
+                                // under any locale.
+                                this.SetFloat(Convert.ToSingle(this.iszVal, CultureInfo.InvariantCulture));
                             }
                             else
                             {

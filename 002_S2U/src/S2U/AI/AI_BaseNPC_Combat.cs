@@ -38,12 +38,12 @@ namespace S2U.AI
         }
 
         /// <summary>
-        /// Non-positive counts and infinite-ammo types are ignored. The stored count is clamped at
-        /// zero, e.g. 5 minus 8 stores 0.
+        /// Non-positive counts, index -1 (an unknown ammo name) and infinite-ammo types are ignored.
+        /// The stored count is clamped at zero, e.g. 5 minus 8 stores 0.
         /// </summary>
         public void RemoveAmmo( int iCount, int iAmmoIndex )
         {
-            if ( iCount <= 0 )
+            if ( iCount <= 0 || iAmmoIndex == -1 )
                 return;
 
             if ( HL2GameRules.GetAmmoDef().MaxCarry( iAmmoIndex ) == Ammo.INFINITE_AMMO )
