@@ -131,6 +131,7 @@ namespace Tests
             dict.Add("b", "3");
             dict.Add("b", "4");
             dict.Remove("a");
+            dict["c"] = null;
             dict.Clear();
 
             Assert.Equal(new[]
@@ -139,6 +140,7 @@ namespace Tests
                 "kv Replace a=2", "cc Replace",
                 "kv Add b=3", "cc Add", "pc Count",
                 "cc Remove", "pc Count",
+                "kv Add c=", "cc Add", "pc Count",
                 "cc Reset", "pc Count"
             }, events);
             Assert.Empty(dict);
@@ -218,6 +220,9 @@ namespace Tests
             Assert.True(weapon.ShouldDisplayAltFireHUDHint());
             weapon.m_iClip1 = 15;
             Assert.False(weapon.ShouldDisplayReloadHUDHint());
+            weapon.m_iClip1 = 0;
+            World.Field<int[]>(player, "m_iAmmo")[weapon.m_iPrimaryAmmoType] = 1;
+            Assert.True(weapon.HasAmmo());
 
             weapon.m_iSecondaryAmmoType = HL2GameRules.GetAmmoDef().Index("AR2");
             Assert.False(weapon.ShouldDisplayAltFireHUDHint());

@@ -50,6 +50,9 @@ namespace Tests
             SourceEntitySystem.EventQueue.AddEvent(relay, "Trigger", 0f, probe, src);
             Engine.Run(0.04f);
             Assert.Equal(("act", relay), (probe.hits.Last().value, probe.hits.Last().caller));
+            relay.AcceptInput("Trigger", src, probe);
+            Engine.Run(0.04f);
+            Assert.Equal("act", src.hits.Last().value);
             Send(relay, "FireUser2");
             Engine.Step();
             Assert.Equal("added", probe.hits.Last().value);
@@ -61,6 +64,7 @@ namespace Tests
             World.New();
             var player = Rig.Player(Vector3.zero);
             Probe a = NewProbe("a"), child = NewProbe("child", "parentname", "a"), b = NewProbe("b"), grandchild = NewProbe("gc", "parentname", "b");
+            Probe second = NewProbe("second", "parentname", "a");
             Engine.Step();
             Transform parent = child.transform.parent;
             Send(child, "ClearParent");
@@ -70,7 +74,7 @@ namespace Tests
             Send(b, "KillHierarchy");
             Engine.Step();
             // Kill keeps the children, moved up; KillHierarchy takes them along.
-            Assert.True(a == null && b == null && grandchild == null && child != null);
+            Assert.True(a == null && b == null && grandchild == null && child != null && second != null);
             Assert.Equal(SourceMap.currentMap.entRoot.transform, child.transform.parent);
 
             // The player is hurt by the damage as given, healed up to its maximum and dies at zero; an entity taking no damage ignores hits.
@@ -192,6 +196,7 @@ namespace Tests
 
             Engine.Step();
             Send(a.m_pnext, "EnableAlternatePath");
+            Assert.Same(a, a.m_pnext.GetPrevious());
             Engine.Run(1.5f);
             Assert.True(Off(64, 64) < 0.2f);
 

@@ -1,3 +1,4 @@
+using System.Globalization;
 using S2U;
 using UnityEngine;
 using Xunit;
@@ -18,6 +19,38 @@ namespace Tests
             Assert.Equal(2f, (float)World.Field<SourceOutput>(counter, "m_OutValue").Get());
             Engine.Run(0.5f);
             Assert.Equal(7f, (float)World.Field<SourceOutput>(counter, "m_OutValue").Get());
+        }
+
+        [Fact]
+        public void VariantsHandOnVectorsAndReadDotDecimalsUnderAnyLocale()
+        {
+            var vector = new variant_t();
+            vector.SetVector3D(new Vector3(1, 2, 3));
+            var copy = new variant_t();
+            copy.Set(SourceFieldTypes.FIELD_VECTOR, vector);
+            Assert.Equal((object)new Vector3(1, 2, 3), vector.GetValueObject());
+            Assert.Equal(new Vector3(1, 2, 3), copy.Vector3D);
+            var yes = new variant_t();
+            yes.SetBool(true);
+            copy.Set(SourceFieldTypes.FIELD_BOOLEAN, yes);
+            Assert.True(copy.Bool);
+
+            CultureInfo before = CultureInfo.CurrentCulture;
+            var comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            comma.NumberFormat.NumberDecimalSeparator = ",";
+            comma.NumberFormat.NumberGroupSeparator = ".";
+            CultureInfo.CurrentCulture = comma;
+            try
+            {
+                var text = new variant_t();
+                text.SetString("1.5");
+                Assert.True(text.ConvertVal(SourceFieldTypes.FIELD_FLOAT));
+                Assert.Equal(1.5f, text.Float);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = before;
+            }
         }
     }
 }

@@ -62,6 +62,7 @@ namespace Tests
             Assert.True(loose.isMasterKey && !loose.isSubkey);
             Assert.Equal("{", loose.GetString());
             Assert.Null(loose.GetNext());
+            Assert.Equal(5000000000UL, new KeyValues("seed", "5000000000").GEtUint64());
             Assert.Null(SourceKeyValuesLoader.Load(Path.Combine(World.TempFolder(), "missing.txt")));
         }
 
@@ -148,18 +149,26 @@ namespace Tests
             Assert.Contains(World.log, l => l.StartsWith("Error: Error opening " + broken + ":Invalid VPK header"));
         }
 
+        /// <summary>A package never mounted and one mounted, then forgotten, as a new level forgets them.</summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        static void DropPackage() => new SourcePackageFile();
+        static List<SourcePackageFile> Packages(string path)
+        {
+            var mounted = new SourcePackageFile { packagePath = path };
+            mounted.Mount();
+            SourceFileSystem.mountedPackages.Remove(mounted.packageID);
+            return new List<SourcePackageFile> { new SourcePackageFile(), mounted };
+        }
 
         [Fact]
         public void HLLibTestOpensThePackageAtItsPath()
         {
             string root = Game();
+            List<SourcePackageFile> dropped = Packages(Path.Combine(root, "hl2", "pak01_dir.vpk"));
             Engine.BuildScene(() => new GameObject("hllib").AddComponent<HLLibTest>().packagePath = Path.Combine(root, "hl2", "pak01_dir.vpk"));
 
             Engine.Step();
-            // Finalizers of dropped packages bind, close and delete them on their own thread.
-            DropPackage();
+            // Finalizers of dropped packages run on the collector's thread and leave the bound package alone.
+            dropped.Clear();
             GC.Collect();
             GC.WaitForPendingFinalizers();
 
@@ -243,6 +252,7 @@ namespace Tests
             character.RemoveAmmo(8, buckshot);
             Assert.Equal(0, character.GetAmmoCount(buckshot));
             Assert.Equal(0, character.GetAmmoCount("Grenade"));
+            character.RemoveAmmo(1, "Grenade");
         }
 
         [Theory]

@@ -324,13 +324,16 @@ namespace Tests
             Assert.Equal(2, World.audio.Count(a => a.Contains("plays npc/zombie/zombie_pain")));
             Assert.Equal("Die", Zombie1.GetComponent<Animator>().currentState);
             Assert.False(Zombie1.GetComponent<BoxCollider>().enabled);
+            // One hit kills an unalerted zombie too, and it rises as well.
+            Zombie zombie3 = Find("zombie3").GetComponent<Zombie>();
+            zombie3.TakeDamage(new CTakeDamageInfo(null, null, 125, 2));
 
             Amogal.mobile = true;
             Engine.Run(0.5f);
             Assert.Equal("Die", Zombie1.GetComponent<Animator>().currentState);
-            Player.transform.position = new Vector3(4, 1, 9);
+            Player.transform.position = new Vector3(4, 1, 16);
             Engine.Run(3f);
-            Assert.True(Zombie1.isAlive && Zombie1.GetComponent<NavMeshAgent>().enabled);
+            Assert.True(Zombie1.isAlive && Zombie1.GetComponent<NavMeshAgent>().enabled && zombie3.isAlive);
             Assert.Equal(125f, Zombie1.health);
         }
 

@@ -129,6 +129,9 @@ namespace Tests
             World.New(game);
 
             Assert.Equal(pixels, Px(VTFLoader.LoadFile("t.vtf")));
+            var file = new VTFLibrary.VTFLib.VTFFile();
+            Assert.True(file.Load(Path.Combine(game, "hl2/materials/t.vtf")));
+            Assert.Equal(pixels, Px(file.GetDataTest()));
         }
 
         [Fact]
@@ -140,6 +143,7 @@ namespace Tests
             World.New(game);
             var file = new VTFLibrary.VTFLib.VTFFile();
             Assert.True(file.Load(Path.Combine(game, "hl2/materials/t.vtf")));
+            Assert.Equal((0u, 0u), (file.GetThumbnailWidth(), file.GetThumbnailHeight()));
 
             Assert.Equal("3,3,3,3;4,4,4,4;1,1,1,1;2,2,2,2", Px(VTFLoader.LoadFile("t.vtf")));
             Assert.Equal(new byte[] { 3, 3, 3, 3, 4, 4, 4, 4, 1, 1, 1, 1, 2, 2, 2, 2 }, file.FlipImageUnityVer(rgba));
