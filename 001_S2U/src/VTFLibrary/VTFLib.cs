@@ -365,7 +365,6 @@ namespace VTFLibrary
 
             public Texture2D GetDataTest()
             {
-                uint dataOffset = this.ComputeDataOffset(0,0,0,0, this.GetFormat());
                 uint imageSize = this.GetSize();
 
                 
