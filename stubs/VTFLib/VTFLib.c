@@ -1,6 +1,6 @@
 /*
  * VTFLib.c - a small replacement for the native VTFLib library that the C# wrapper
- * 001_S2U/src/VTFLibrary/VTFLib.cs binds with DllImport("VTFLib.dll"), written for this
+ * src/VTFLibrary/VTFLib.cs binds with DllImport("VTFLib.dll"), written for this
  * project from the VTF 7.x file format and from the wrapper's bindings and callers.
  *
  * It reads VTF files (header, thumbnail, high-res image data), answers the size and
