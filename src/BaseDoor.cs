@@ -223,7 +223,7 @@ public class BaseDoor : BaseToggle
         if (activator != null && activator.isPlayer && !HasSpawnFlags(BaseDoorEnums.USE_OPENS))
             return;
 
-        bool teehee = false;
+        bool canActivate = false;
 
         // Under the new use rules, a door that is closing can also be opened; toggle doors can be
         // used while open or opening.
@@ -232,15 +232,15 @@ public class BaseDoor : BaseToggle
             if(toggleState == TOGGLE_STATE.TS_AT_BOTTOM
             ||toggleState == TOGGLE_STATE.TS_GOING_DOWN
             ||(HasSpawnFlags(BaseDoorEnums.TOGGLE) && (toggleState == TOGGLE_STATE.TS_AT_TOP || toggleState == TOGGLE_STATE.TS_GOING_UP))){
-                teehee = true;
+                canActivate = true;
             }
         } else
         {
             if (toggleState == TOGGLE_STATE.TS_AT_BOTTOM || (HasSpawnFlags(BaseDoorEnums.TOGGLE)
             && toggleState == TOGGLE_STATE.TS_AT_TOP))
-                teehee = true;
+                canActivate = true;
         }
-        if (teehee)
+        if (canActivate)
         {
             // A locked door only fires OnLockedUse, plays its locked sound and does not move.
             if (m_bLocked == true)

@@ -26,7 +26,7 @@ public class GameManager : CBaseEntity
 
     GameObject tvStaticObj = null;
     bool gameOver = false;
-    AudioSource escapeMusşc;
+    AudioSource escapeMusic;
     AudioSource samuelMusic;
 
     /// <summary>
@@ -79,7 +79,7 @@ public class GameManager : CBaseEntity
         tvStaticObj.SetActive(false);
 
         samuelMusic = GameObject.Find("samuelmusic").GetComponent<AudioSource>();
-        escapeMusşc = GameObject.Find("escapemusic").GetComponent<AudioSource>();
+        escapeMusic = GameObject.Find("escapemusic").GetComponent<AudioSource>();
 
         // Baking is put off by 0.1 seconds so it runs after Awake, when other objects in the
         // loaded map have had a chance to set up.
@@ -155,7 +155,7 @@ public class GameManager : CBaseEntity
     [DEFINE_INPUTFUNC(FIELD_VOID, "PlayEscapeMusic")]
     public void InputPlayEscapeMusic(inputdata_t inpdata)
     {
-        escapeMusşc.Play();
+        escapeMusic.Play();
     }
     [DEFINE_INPUTFUNC(FIELD_VOID, "PlaySamuelMusic")]
     public void InputPlaySamuelMusic(inputdata_t inpdata)
@@ -166,7 +166,7 @@ public class GameManager : CBaseEntity
     [DEFINE_INPUTFUNC(FIELD_VOID, "StopEscapeMusic")]
     public void StopEscapeMusic(inputdata_t inpdata)
     {
-        escapeMusşc.Stop();
+        escapeMusic.Stop();
     }
 
     [DEFINE_INPUTFUNC(FIELD_VOID, "StartCreepyTVSequence")]

@@ -61,9 +61,9 @@ public class Zombie : CBaseEntity
 		bloodParticle = GameObject.Find("Blood").GetComponent<ParticleSystem>();
 	}
 
-	public void PlaySoundScript(string soundScriptNAME)
+	public void PlaySoundScript(string soundScriptName)
 	{
-		EmitSound(soundScriptNAME);
+		EmitSound(soundScriptName);
 	}
 
 	public override void Update()
@@ -195,11 +195,11 @@ public class Zombie : CBaseEntity
 
 		if (Amogal.mobile && !risingUp)
 		{
-			CBaseEntity theEntity = SourcePlayer.PlayerByIndex(0);
+			CBaseEntity player = SourcePlayer.PlayerByIndex(0);
 
 			// Rising needs Amogal.mobile and the player within 8 units. This is checked every 0.2
 			// s.
-			if (theEntity != null && Vector3.Distance(transform.position, theEntity.transform.position) <= 8)
+			if (player != null && Vector3.Distance(transform.position, player.transform.position) <= 8)
 			{
 				risingUp = true;
 
@@ -255,13 +255,13 @@ public class Zombie : CBaseEntity
 		}
 		else
 		{
-			AmongoloPlayer devil = (AmongoloPlayer)SourcePlayer.PlayerByIndex(0);
-			aiController.SetDestination(devil.transform.position);
+			AmongoloPlayer player = (AmongoloPlayer)SourcePlayer.PlayerByIndex(0);
+			aiController.SetDestination(player.transform.position);
 			SetNextThink(Time.time + 0.05f);
 
 			// Within 1.5 units an attack starts. StartAttack clears canAttack, so no new attack
 			// starts until EndAttack.
-			if (Vector3.Distance(transform.position, devil.transform.position) <= 1.5f)
+			if (Vector3.Distance(transform.position, player.transform.position) <= 1.5f)
 				StartAttack();
 		}
 	}
@@ -277,9 +277,9 @@ public class Zombie : CBaseEntity
 
 	public void AttackFrame()
 	{
-		AmongoloPlayer devil = (AmongoloPlayer)SourcePlayer.PlayerByIndex(0);
+		AmongoloPlayer player = (AmongoloPlayer)SourcePlayer.PlayerByIndex(0);
 		RaycastHit hit;
-		Ray ray = new Ray() { origin = transform.position, direction = devil.transform.position - transform.position };
+		Ray ray = new Ray() { origin = transform.position, direction = player.transform.position - transform.position };
 
 		Debug.DrawRay(ray.origin, ray.direction);
 
@@ -293,9 +293,9 @@ public class Zombie : CBaseEntity
 				attackHit.PlayOneShot(this);
 
 				// are we hitting something? and is it our target?
-				if (hit.transform == devil.transform)
+				if (hit.transform == player.transform)
 				{
-					devil.TakeDamage(new CTakeDamageInfo(this, this, 10.0f, 128, 0));
+					player.TakeDamage(new CTakeDamageInfo(this, this, 10.0f, 128, 0));
 				}
 			}
 			else attackMiss.PlayOneShot(this);

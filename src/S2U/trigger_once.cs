@@ -20,11 +20,11 @@ namespace S2U
 			if(other.gameObject.layer != SourceEngine.entityLayer)
 				return;
 
-			CBaseEntity project = other.GetComponent<CBaseEntity>();
-			if(project == null)
+			CBaseEntity entity = other.GetComponent<CBaseEntity>();
+			if(entity == null)
 				return;
 
-			if(HasSpawnFlags(SF_TRIGGER_ALLOW_CLIENTS) && project.isPlayer)
+			if(HasSpawnFlags(SF_TRIGGER_ALLOW_CLIENTS) && entity.isPlayer)
 			{
 				CollEvent();
 			}

@@ -350,7 +350,7 @@ namespace VTFLibrary
             }
 
             /* This is basically the same as above */
-            public Boolean ConvertToRGBA888(IntPtr lpSource, IntPtr lpDest)
+            public Boolean ConvertToRGBA8888(IntPtr lpSource, IntPtr lpDest)
             {
                 // Same call as Convert with RGBA8888 fixed as the destination, so lpDest needs
                 // width*height*4 bytes.
@@ -373,7 +373,7 @@ namespace VTFLibrary
                 // The first image, whatever its format, is converted to RGBA8888 in a native
                 // buffer of exactly dataTestArray.Length bytes, then copied out.
                 IntPtr rgba8888Data = Marshal.AllocHGlobal(dataTestArray.Length);
-                this.ConvertToRGBA888(this.GetData(), rgba8888Data);
+                this.ConvertToRGBA8888(this.GetData(), rgba8888Data);
                 Marshal.Copy(rgba8888Data, dataTestArray, 0, dataTestArray.Length);
                 Marshal.FreeHGlobal(rgba8888Data);
 

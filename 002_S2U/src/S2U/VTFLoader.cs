@@ -39,7 +39,7 @@ namespace S2U
                 IntPtr dest = Marshal.AllocHGlobal(pixels.Length);
                 try
                 {
-                    if (!file.ConvertToRGBA888(file.GetData(), dest))
+                    if (!file.ConvertToRGBA8888(file.GetData(), dest))
                     {
                         S2UDebugging.Write("VTFLoader: cannot convert " + path + ": " + VTFLib.vlGetLastError(), ConsoleType.Warning);
                         return null;
