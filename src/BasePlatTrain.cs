@@ -53,8 +53,7 @@ public class BasePlatTrain : BaseToggle
 
 	public virtual bool IsTogglePlat()
 	{
-		// Spawn flag 1 is SF_PLAT_TOGGLE.
-		return base.HasSpawnFlags(1);
+		return base.HasSpawnFlags(PlatTrainEnums.SF_PLAT_TOGGLE);
 	}
 
 	public virtual void PlayMovingSound()

@@ -16,19 +16,19 @@ public class ShakeTest : MonoBehaviour {
 		shake.frequency = 40;
 		shake.command = 0;
 		
-		((IViewEffects)viewEffects).Shake(shake);
+		viewEffects.Shake(shake);
 	}
 	
 	// Update is called once per frame
 	void Update()
 	{
-		((IViewEffects)viewEffects).CalcShake();
+		viewEffects.CalcShake();
 
 		// Shake is applied to the pose at Start each frame, so offsets reset rather than accumulate.
 		Vector3 pos = startPos;
 		Vector3 ang = startAng;
 
-		((IViewEffects)viewEffects).ApplyShake(ref pos, ref ang, 0.10f);
+		viewEffects.ApplyShake(ref pos, ref ang, 0.10f);
 
 		transform.position = pos;
 		transform.eulerAngles = ang;

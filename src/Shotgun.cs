@@ -186,7 +186,7 @@ public class Shotgun : MonoBehaviour
 
 			if (entity != null && !entity.isPlayer)
 			{
-				entity.TakeDamage(new CTakeDamageInfo(null, null, dmgToDeal, 2, 0));
+				entity.TakeDamage(new CTakeDamageInfo(null, null, dmgToDeal, SourceDamageTypes.DMG_BULLET, 0));
 				(entity as Zombie)?.EmitBlood(hit.point);
 			}
 		}

@@ -70,9 +70,9 @@ public class Zombie : CBaseEntity
 	{
 		base.Update();
 
-		// EventKilled sets 2 and OnWokeUp sets 0. While it is 2, there is no walking animation or
-		// turning.
-		if (m_lifeState == 2)
+		// EventKilled sets LIFE_DEAD and OnWokeUp sets LIFE_ALIVE. While dead, there is no walking
+		// animation or turning.
+		if (m_lifeState == LIFE_DEAD)
 			return;
 
 		bool walking = (aiController.enabled && !aiController.isStopped && aiController.hasPath &&
@@ -134,7 +134,7 @@ public class Zombie : CBaseEntity
 	public override void EventKilled(CTakeDamageInfo info)
 	{
 		// need to fake this due to MeshAnim
-		m_lifeState = 2;
+		m_lifeState = LIFE_DEAD;
 
 		aiAnimator.Play("Die", 0, 0.0f);
 
@@ -216,11 +216,11 @@ public class Zombie : CBaseEntity
 
 	public void OnWokeUp()
 	{
-		S2UDebugging.Write("Waking up to ash & dust", 0);
+		S2UDebugging.Write("Waking up to ash & dust", ConsoleType.Generic);
 
 		// Restores full health and re-enables what EventKilled turned off.
 		health = 125;
-		m_lifeState = 0;
+		m_lifeState = LIFE_ALIVE;
 
 		// cancel anim.
 		risingUp = false;
@@ -235,9 +235,9 @@ public class Zombie : CBaseEntity
 
 	void AwareThink()
 	{
-		// No moan plays while emit channel 2 is busy. nextMoan stays due, so it retries on the
+		// No moan plays while the voice channel is busy. nextMoan stays due, so it retries on the
 		// next think.
-		if (Time.time >= nextMoan && !GetEmitChannel(2).isPlaying)
+		if (Time.time >= nextMoan && !GetEmitChannel((int)soundchannel_t.CHAN_VOICE).isPlaying)
 		{
 			EmitSound("Zombie.Moan");
 			nextMoan = Time.time + Random.Range(10f, 20f);
@@ -295,7 +295,7 @@ public class Zombie : CBaseEntity
 				// are we hitting something? and is it our target?
 				if (hit.transform == player.transform)
 				{
-					player.TakeDamage(new CTakeDamageInfo(this, this, 10.0f, 128, 0));
+					player.TakeDamage(new CTakeDamageInfo(this, this, 10.0f, SourceDamageTypes.DMG_CLUB, 0));
 				}
 			}
 			else attackMiss.PlayOneShot(this);

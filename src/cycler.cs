@@ -1,4 +1,3 @@
-using FacePunch.MeshBaker;
 using S2U;
 using UnityEngine;
 
@@ -16,8 +15,7 @@ public class cycler : CBaseEntity {
         base.Spawn();
         // An unknown model name leaves the cycler with nothing to show.
         if (SourceFileSystem.GetModel(m_model) != null) {
-            ModelComponents comp = SourceFileSystem.GetModel(m_model).GetInstance(this.gameObject, true);
-
+            SourceFileSystem.GetModel(m_model).GetInstance(this.gameObject, true);
         }
     }
 }

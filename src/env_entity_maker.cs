@@ -80,9 +80,7 @@ public class env_entity_maker : CBaseEntity {
 
     point_template FindTemplate() {
 
-        point_template template = (point_template)SourceEntitySystem.FindEntityByName(null, m_iszTemplate);
-
-        return template;
+        return (point_template)SourceEntitySystem.FindEntityByName(null, m_iszTemplate);
     }
 
     [DEFINE_INPUTFUNC(SourceFieldTypes.FIELD_VOID, "ForceSpawn")]

@@ -25,6 +25,6 @@ public class func_door : CBaseEntity
     {
         base.Start();
         // Get door travel info, if it wasn't overridden via keyvalues
-        m_vecMoveDir = (Vector3)ConvertUtils.StringToVector(GetKeyValue("movedir"));
+        m_vecMoveDir = ConvertUtils.StringToVector(GetKeyValue("movedir"));
     }
 }

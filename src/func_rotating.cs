@@ -101,7 +101,7 @@ public class func_rotating : CBaseEntity
         // calculate damage based on rotation speed
         m_flBlockDamage = GetLocalAngularVelocity().magnitude / 10;
 
-        CTakeDamageInfo damageInfo = new CTakeDamageInfo(this, this, m_flBlockDamage, (int)SourceDamageTypes.DMG_CRUSH);
+        CTakeDamageInfo damageInfo = new CTakeDamageInfo(this, this, m_flBlockDamage, SourceDamageTypes.DMG_CRUSH);
 
         pOther.TakeDamage(damageInfo);
 

@@ -67,8 +67,8 @@ public class func_tracktrain : BaseTrain {
     public void ArriveAtNode(path_track node) {
         node.AcceptInput("InPass", this, this);
 
-        if (node.HasSpawnFlags((int)path_track.PathTrackEnums.SF_PATH_DISABLE_TRAIN)) {
-            AddSpawnFlags((int)BaseTrain.BaseTrainEnums.NO_USER_CONTROL);
+        if (node.HasSpawnFlags(path_track.PathTrackEnums.SF_PATH_DISABLE_TRAIN)) {
+            AddSpawnFlags(BaseTrain.BaseTrainEnums.NO_USER_CONTROL);
         }
 
         // A node speed of 0 leaves the current speed unchanged.

@@ -78,7 +78,7 @@ public class path_track : CBaseEntity
         if (GetKeyValue("target") != "")
         {
             // Find next in sequence
-            pentTarget = SourceEntitySystem.FindEntityByName((CBaseEntity)null, this.GetKeyValue("target"), null, null);
+            pentTarget = SourceEntitySystem.FindEntityByName(null, this.GetKeyValue("target"), null, null);
 
             // A node naming itself gets no next link, so it never leads to itself.
             if (pentTarget == this)
@@ -99,7 +99,7 @@ public class path_track : CBaseEntity
 
         if (GetKeyValue("altpath") != "")
         {
-            pentTarget = SourceEntitySystem.FindEntityByName((CBaseEntity)null, this.GetKeyValue("altpath"), null, null);
+            pentTarget = SourceEntitySystem.FindEntityByName(null, this.GetKeyValue("altpath"), null, null);
 
             if (pentTarget != null)
             {

@@ -94,7 +94,7 @@ namespace S2U
 		public void CreateInstance(Vector3 vecOrigin, Vector3 vecAngles) {
 			for(int i = 0; i < m_hTemplateEntities.Count; i++)
 			{
-				Component comp = GameObject.Instantiate(m_hTemplateEntities[i].gameObject.GetComponent<CBaseEntity>());
+				CBaseEntity comp = GameObject.Instantiate(m_hTemplateEntities[i].gameObject.GetComponent<CBaseEntity>());
 
 				Matrix4x4 mat = new Matrix4x4();
 
@@ -113,7 +113,7 @@ namespace S2U
 				comp.transform.position = pos;
 				comp.transform.rotation = Quaternion.LookRotation(mat.MultiplyVector(Vector3.forward), mat.MultiplyVector(Vector3.up));
 				comp.gameObject.SetActive(true);
-				CopyEntityData(m_hTemplateEntities[i], (CBaseEntity)comp);
+				CopyEntityData(m_hTemplateEntities[i], comp);
 
 				comp.gameObject.name = "SPAWNED_" + m_hTemplateEntities[i].transform.name;
 			}

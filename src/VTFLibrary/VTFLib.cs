@@ -20,8 +20,7 @@ namespace VTFLibrary
         /// null pointer yields an empty string, never null.
         /// </summary>
         public static String vlGetVersionString() {
-            IntPtr ptr = IntPtr.Zero;
-            ptr = x64.vlGetVersionString();
+            IntPtr ptr = x64.vlGetVersionString();
             if(ptr != IntPtr.Zero)
             {
                 return Marshal.PtrToStringAnsi(ptr);
@@ -36,8 +35,7 @@ namespace VTFLibrary
         /// so callers need no null check.
         /// </summary>
         public static String vlGetLastError(){
-            IntPtr ptr = IntPtr.Zero;
-            ptr = x64.vlGetLastError();
+            IntPtr ptr = x64.vlGetLastError();
             if(ptr != IntPtr.Zero)
             {
 
@@ -315,8 +313,6 @@ namespace VTFLibrary
             /// </summary>
             public byte[] FlipImageUnityVer(byte[] rgba8888data)
             {
-                byte[] tempFlip = rgba8888data;
-
                 uint w = this.GetWidth() * 4;
                 uint h = this.GetHeight();
 
@@ -326,12 +322,12 @@ namespace VTFLibrary
                     // rows 0 with 4 and 1 with 3, and never visits the middle row 2.
                     for (uint y = 0; y < h / 2; y++)
                     {
-                        byte temp = tempFlip[x + y * w];
-                        byte mirrored = tempFlip[x + (h - y - 1) * w];
-                        tempFlip[x + y * w] = mirrored; tempFlip[x + (h - y - 1) * w] = temp;
+                        byte temp = rgba8888data[x + y * w];
+                        byte mirrored = rgba8888data[x + (h - y - 1) * w];
+                        rgba8888data[x + y * w] = mirrored; rgba8888data[x + (h - y - 1) * w] = temp;
                     }
                 }
-                return tempFlip;
+                return rgba8888data;
             }
 
             public void FlipImage(IntPtr rgba8888Data)
@@ -365,8 +361,6 @@ namespace VTFLibrary
 
             public Texture2D GetDataTest()
             {
-                uint imageSize = this.GetSize();
-
                 
                 byte[] dataTestArray = new byte[this.GetWidth() * this.GetHeight() * 4];
 
