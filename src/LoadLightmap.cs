@@ -92,7 +92,7 @@ public class LoadLightmap : MonoBehaviour
 	/// </summary>
 	public List<Transform> GetModels()
 	{
-		var M = new List<Transform>();
+		var models = new List<Transform>();
 		
         foreach (Transform childObj in map.transform) {
             if (childObj.name != "models") {
@@ -100,11 +100,11 @@ public class LoadLightmap : MonoBehaviour
             }
             foreach (Transform item in childObj.transform){
                 foreach (Transform set in item.transform){
-                    M.Add(set);
+                    models.Add(set);
                 }
             }
         }
-		return M;
+		return models;
 	}
 	
 	/// <summary>
@@ -112,16 +112,16 @@ public class LoadLightmap : MonoBehaviour
 	/// </summary>
 	public List<Transform> GetProps()
 	{
-		var P = new List<Transform>();
+		var props = new List<Transform>();
         foreach (Transform childObj in map.transform) {
             if (childObj.name != "props") {
                 continue;
             }
             foreach (Transform item in childObj.transform){
-                P.Add(item);
+                props.Add(item);
             }
         }
-		return P;
+		return props;
 	}
 	
 

@@ -62,7 +62,7 @@ namespace Tests
             Assert.True(loose.isMasterKey && !loose.isSubkey);
             Assert.Equal("{", loose.GetString());
             Assert.Null(loose.GetNext());
-            Assert.Equal(5000000000UL, new KeyValues("seed", "5000000000").GEtUint64());
+            Assert.Equal(5000000000UL, new KeyValues("seed", "5000000000").GetUint64());
             Assert.Null(SourceKeyValuesLoader.Load(Path.Combine(World.TempFolder(), "missing.txt")));
         }
 

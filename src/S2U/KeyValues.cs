@@ -40,7 +40,7 @@ namespace S2U
 			return int.Parse(m_sValue);
 		}
 
-		public ulong GEtUint64()
+		public ulong GetUint64()
 		{
 			return ulong.Parse(m_sValue);
 		}

@@ -242,7 +242,7 @@ namespace S2U
                 case SourceFieldTypes.FIELD_VECTOR: return ConvertUtils.StringToVector(input, false);
                 // Expects at least two space-separated numbers, such as "1.5 2". Any extra values
                 // are ignored.
-                case SourceFieldTypes.FIELD_VECTOR2D: string[] sliptVal = input.Split(' '); return new Vector2(Convert.ToSingle(sliptVal[0], CultureInfo.InvariantCulture), Convert.ToSingle(sliptVal[1], CultureInfo.InvariantCulture));
+                case SourceFieldTypes.FIELD_VECTOR2D: string[] splitVal = input.Split(' '); return new Vector2(Convert.ToSingle(splitVal[0], CultureInfo.InvariantCulture), Convert.ToSingle(splitVal[1], CultureInfo.InvariantCulture));
                 case SourceFieldTypes.FIELD_STRING:
                 case SourceFieldTypes.FIELD_MODELNAME:
                 case SourceFieldTypes.FIELD_SOUNDNAME: return input;

@@ -350,17 +350,17 @@ namespace S2U
                             break;
                         case SourceFieldTypes.FIELD_VECTOR:
                             Vector3 vector = Vector3.zero;
-                            string[] array = this.iszVal.Split(new char[]
+                            string[] vectorParts = this.iszVal.Split(new char[]
                             {
                         ' '
                             });
                             // Anything other than exactly three parts leaves the vector at zero
                             // without reporting an error.
-                            if (array.Length == 3)
+                            if (vectorParts.Length == 3)
                             {
-                                vector.x = Convert.ToSingle(array[0], System.Globalization.CultureInfo.InvariantCulture);
-                                vector.y = Convert.ToSingle(array[1], System.Globalization.CultureInfo.InvariantCulture);
-                                vector.z = Convert.ToSingle(array[2], System.Globalization.CultureInfo.InvariantCulture);
+                                vector.x = Convert.ToSingle(vectorParts[0], System.Globalization.CultureInfo.InvariantCulture);
+                                vector.y = Convert.ToSingle(vectorParts[1], System.Globalization.CultureInfo.InvariantCulture);
+                                vector.z = Convert.ToSingle(vectorParts[2], System.Globalization.CultureInfo.InvariantCulture);
                             }
                             this.SetVector3D(vector);
                             break;
@@ -369,19 +369,19 @@ namespace S2U
                             int g = 0;
                             int b = 0;
                             int a = 255;
-                            string[] array2 = this.iszVal.Split(new char[]
+                            string[] colorParts = this.iszVal.Split(new char[]
                             {
                         ' '
                             });
                             // Color needs exactly four parts "r g b a". Otherwise the result is
                             // opaque black (0,0,0,255). Each part is cast to byte and wraps, e.g.
                             // 300 becomes 44.
-                            if (array2.Length == 4)
+                            if (colorParts.Length == 4)
                             {
-                                r = Convert.ToInt32(array2[0]);
-                                g = Convert.ToInt32(array2[1]);
-                                b = Convert.ToInt32(array2[2]);
-                                a = Convert.ToInt32(array2[3]);
+                                r = Convert.ToInt32(colorParts[0]);
+                                g = Convert.ToInt32(colorParts[1]);
+                                b = Convert.ToInt32(colorParts[2]);
+                                a = Convert.ToInt32(colorParts[3]);
                             }
                             this.SetColor32(new Color32((byte)r, (byte)g, (byte)b, (byte)a));
                             return true;
