@@ -114,8 +114,7 @@ namespace S2U
 
 			Focus();
 			Open();
-			var b_filePtr = hlFolderGetItemByPath(hlPackageGetRoot(), fileName, HLFindType.HL_FIND_FILES);
-			return b_filePtr;
+			return hlFolderGetItemByPath(hlPackageGetRoot(), fileName, HLFindType.HL_FIND_FILES);
 		}
 
 		public bool FileExists(string file)

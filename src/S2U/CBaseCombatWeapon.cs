@@ -97,7 +97,7 @@ namespace S2U
                     m_iPrimaryAmmoType = HL2GameRules.GetAmmoDef().Index(GetWpnData().szAmmo1);
                     if (m_iPrimaryAmmoType == -1)
                     {
-                        S2UDebugging.Write("ERROR: Weapon (" + GetClassname() + ") using undefined primary ammo type (" + GetWpnData().szAmmo1 + ")", 0);
+                        S2UDebugging.Write("ERROR: Weapon (" + GetClassname() + ") using undefined primary ammo type (" + GetWpnData().szAmmo1 + ")", ConsoleType.Generic);
                     }
                 }
                 if (!String.IsNullOrEmpty(GetWpnData().szAmmo2))
@@ -105,7 +105,7 @@ namespace S2U
                     m_iSecondaryAmmoType = HL2GameRules.GetAmmoDef().Index(GetWpnData().szAmmo2);
                     if (m_iSecondaryAmmoType == -1)
                     {
-                        S2UDebugging.Write("ERROR: Weapon (" + GetClassname() + ") using undefined secondary ammo type (" + GetWpnData().szAmmo2 + ")", 0);
+                        S2UDebugging.Write("ERROR: Weapon (" + GetClassname() + ") using undefined secondary ammo type (" + GetWpnData().szAmmo2 + ")", ConsoleType.Generic);
                     }
                 }
             }

@@ -162,7 +162,7 @@ namespace S2U
 
             // From here on, adding or replacing a key value also writes the matching keyfield and
             // calls KeyValue.
-            keyvalues.KeyValueChanged += new KeyValueChangedEventHandler(_KeyValue);
+            keyvalues.KeyValueChanged += _KeyValue;
             keyfields = SourceEntitySystem.ReturnEntityKeyFields(entityType);
             linkedEntityOutputs = SourceEntitySystem.ReturnEntityOutputs(entityType);
             //Assign Inputs
@@ -170,7 +170,7 @@ namespace S2U
 
             // The default think is the virtual Think. Nothing calls it until SetNextThink gives it
             // a time of 0 or more.
-            SetThink(new Action(Think));
+            SetThink(Think);
             SetTouch(null);
 
             //Every linked output field gets an output, even if none was given
@@ -494,7 +494,7 @@ namespace S2U
             {
                 if(transformObject.transform.parent == this.transform)
                 {
-                    transformObject.transform.parent = this.transform.parent != null ? this.transform.parent : null;
+                    transformObject.transform.parent = this.transform.parent;
                 }
             }
         }
@@ -626,10 +626,6 @@ namespace S2U
         /// </summary>
         public virtual void EventKilled(CTakeDamageInfo info)
         {
-
-            CBaseEntity attacker = info.GetAttacker();
-            bool bIsNPC = attacker;
-
             m_takeDamage = (int)TakeDamageSettings.DAMAGE_NO;
 
             m_lifeState = LIFE_DEAD;

@@ -143,7 +143,7 @@ namespace S2U
         /// </summary>
         public override void Shake(ScreenShake_t data)
         {
-            if ((((int)data.command == (int)ShakeCommand_t.SHAKE_START) || ((int)data.command == (int)ShakeCommand_t.SHAKE_START_RUMBLEONLY)) && (m_ShakeList.Count < MAX_SHAKES))
+            if (((data.command == (int)ShakeCommand_t.SHAKE_START) || (data.command == (int)ShakeCommand_t.SHAKE_START_RUMBLEONLY)) && (m_ShakeList.Count < MAX_SHAKES))
             {
                 screenshake_t newShake = new screenshake_t();
                 newShake.amplitude = data.amplitude;
@@ -151,15 +151,15 @@ namespace S2U
                 newShake.duration = data.duration;
                 newShake.nextShake = 0;
                 newShake.endtime = Time.time + data.duration;
-                newShake.command = (int)data.command;
+                newShake.command = data.command;
                 m_ShakeList.Add(newShake);
 
             }
-            else if ((int)data.command == (int)ShakeCommand_t.SHAKE_STOP)
+            else if (data.command == (int)ShakeCommand_t.SHAKE_STOP)
             {
                 ClearAllShakes();
             }
-            else if ((int)data.command == (int)ShakeCommand_t.SHAKE_AMPLITUDE)
+            else if (data.command == (int)ShakeCommand_t.SHAKE_AMPLITUDE)
             {
                 // Amplitude and frequency changes apply only to the shake with the longest
                 // duration; if no shake is active they are ignored.
@@ -169,7 +169,7 @@ namespace S2U
                     amplitudeShake.amplitude = data.amplitude;
                 }
             }
-            else if ((int)data.command == (int)ShakeCommand_t.SHAKE_FREQUENCY)
+            else if (data.command == (int)ShakeCommand_t.SHAKE_FREQUENCY)
             {
                 screenshake_t frequencyShake = FindLongestShake();
                 if (frequencyShake != null)

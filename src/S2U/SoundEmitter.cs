@@ -151,7 +151,7 @@ namespace S2U
                 SourceFileSearch search = new SourceFileSearch("sound/" + soundName);
                 if (!search.fileFound)
                 {
-                    S2UDebugging.Write("Couldn't find sound file " + soundName, 2);
+                    S2UDebugging.Write("Couldn't find sound file " + soundName, ConsoleType.Error);
                     return null;
                 }
                 DecoderImporter importer = null;
@@ -166,7 +166,6 @@ namespace S2U
                 importer.name = soundName;
                 importer.Import(search.GetFileBytes());
                 AudioClip clip = importer.audioClip;
-                importer = null;
                 instance.cachedSounds[soundName] = clip;
                 return clip;
             }
@@ -215,7 +214,7 @@ namespace S2U
             {
                 // 36 units is the 40 dB reference. Radius 360 gives 60 and 3600 gives 80. Radius
                 // 18 gives 33.98, which truncates to 33.
-                float amplitude = 20f * Mathf.Log10(radius / 36f);
+                float amplitude = 20f * Mathf.Log10(radius / SoundFlags.REFERENCE_dB_DISTANCE);
                 // The result is cast straight to the enum and need not match a named member.
                 level = (soundlevel_t)(int)(40f + amplitude);
             }
@@ -411,7 +410,7 @@ namespace S2U
         {
             if (input == "VOL_NORM" || input == "NORM")
             {
-                volume.start = 1f;
+                volume.start = SoundFlags.VOL_NORM;
                 volume.range = 0f;
                 return;
             }
@@ -424,17 +423,17 @@ namespace S2U
             // as an interval.
             if (input == "NORM" || input == "PITCH_NORM")
             {
-                pitch.start = 100f;
+                pitch.start = SoundFlags.PITCH_NORM;
                 pitch.range = 0f;
             }
             else if (input == "LOW" || input == "PITCH_LOW")
             {
-                pitch.start = 95f;
+                pitch.start = SoundFlags.PITCH_LOW;
                 pitch.range = 0f;
             }
             else if (input == "HIGH" || input == "PITCH_HIGH")
             {
-                pitch.start = 120f;
+                pitch.start = SoundFlags.PITCH_HIGH;
                 pitch.range = 0f;
             }
             else

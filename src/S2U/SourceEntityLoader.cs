@@ -110,7 +110,7 @@ namespace S2U
             }
             else
             {
-                sourceEntity = go.AddComponent<CBaseEntity>() as CBaseEntity;
+                sourceEntity = go.AddComponent<CBaseEntity>();
             }
             
             //setup entity

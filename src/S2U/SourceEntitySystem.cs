@@ -272,7 +272,7 @@ namespace S2U
                         }
                         catch
                         {
-                            S2UDebugging.Write("Error parsing light input " + input.ToString(), 2);
+                            S2UDebugging.Write("Error parsing light input " + input.ToString(), ConsoleType.Error);
                             return new SourceLight(0, 0, 0, 0);
                         }
                     }

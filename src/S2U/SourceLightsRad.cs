@@ -85,7 +85,7 @@ namespace S2U
                     // A line that cannot be parsed is skipped and its fields are logged instead.
                     for (var j = offset; j <= 4 + offset && j < lightStringElements.Length; j++)
                     {
-                        S2UDebugging.Write(lightStringElements[j], 0);
+                        S2UDebugging.Write(lightStringElements[j], ConsoleType.Generic);
                     }
                 }
             }

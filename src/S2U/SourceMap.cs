@@ -59,7 +59,7 @@ namespace S2U
             byte[] bytes = new SourceFileSearch("maps/" + loadSettings.mapName + ".bsp").GetFileBytes();
             if (bytes == null)
             {
-                S2UDebugging.Write("Couldn't find map " + loadSettings.mapName, 2);
+                S2UDebugging.Write("Couldn't find map " + loadSettings.mapName, ConsoleType.Error);
                 return;
             }
 

@@ -143,7 +143,7 @@ namespace S2U
                                                 }
                                                 catch
                                                 {
-                                                    S2UDebugging.Write("Failed to parse channel for " + sourceSoundScript.m_soundScriptName + ", channel was " + ssKV.GetString(), 2);
+                                                    S2UDebugging.Write("Failed to parse channel for " + sourceSoundScript.m_soundScriptName + ", channel was " + ssKV.GetString(), ConsoleType.Error);
                                                 }
                                                 break;
                                             }

@@ -117,20 +117,19 @@ namespace S2U
             // name retries the read.
             if (!file.fileFound)
             {
-                S2UDebugging.Write("Couldn't find weapon script file" + sz + "!", 2);
+                S2UDebugging.Write("Couldn't find weapon script file" + sz + "!", ConsoleType.Error);
                 return false;
             }
 
             KeyValues pKV = SourceKeyValuesLoader.Load( new SourceFileSearch(sz).GetFileBytes());
 
-            S2UDebugging.Write("Is everything okay?", 0);
+            S2UDebugging.Write("Is everything okay?", ConsoleType.Generic);
             if (pKV == null)
             {
                 return false;
             }
 
             pFileInfo.Parse(pKV, szWeaponName);
-            pKV = null;
             return true;
         }
     }

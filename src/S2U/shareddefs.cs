@@ -163,12 +163,6 @@ namespace S2U
             Write(message, ConsoleType.Generic);
         }
 
-        /// <summary>0 is a plain message, 1 a warning, 2 an error.</summary>
-        public static void Write(object message, int type)
-        {
-            Write(message, (ConsoleType)type);
-        }
-
         public static void Write(object message, ConsoleType type)
         {
             switch (type)

@@ -193,13 +193,13 @@ namespace S2U
                     break;
                 // A vector, as another vector variant holds, is taken as it is; text is parsed.
                 case SourceFieldTypes.FIELD_VECTOR:
-                    vecVal = data is Vector3 ? (Vector3)data : (Vector3)ConvertUtils.StringToVector(data.ToString());
+                    vecVal = data is Vector3 ? (Vector3)data : ConvertUtils.StringToVector(data.ToString());
                     break;
                 // The text must hold at least two space-separated numbers, e.g. "1.5 2" gives
                 // (1.5, 2, 0). Extra parts are ignored, and fewer than two throw.
                 case SourceFieldTypes.FIELD_VECTOR2D:
                     string[] parts = data.ToString().Split(new char[] { ' ' });
-                    vecVal = (Vector3)new Vector2(Convert.ToSingle(parts[0], CultureInfo.InvariantCulture), Convert.ToSingle(parts[1], CultureInfo.InvariantCulture));
+                    vecVal = new Vector2(Convert.ToSingle(parts[0], CultureInfo.InvariantCulture), Convert.ToSingle(parts[1], CultureInfo.InvariantCulture));
                     break;
                 // A non-string input becomes null through the as cast before it reaches
                 // stringToColor.
@@ -302,7 +302,7 @@ namespace S2U
                     switch (newType)
                     {
                         case SourceFieldTypes.FIELD_FLOAT:
-                            this.SetFloat((float)this.iVal);
+                            this.SetFloat(this.iVal);
                             break;
                         case SourceFieldTypes.FIELD_BOOLEAN:
                             this.SetBool(this.iVal != 0);

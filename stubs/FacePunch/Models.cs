@@ -48,7 +48,7 @@ namespace S2U
 
             if (bytes.Length < 128 || Encoding.ASCII.GetString(bytes, 0, 4) != "IDST")
             {
-                S2UDebugging.Write("Couldn't read model " + modelName, 2);
+                S2UDebugging.Write("Couldn't read model " + modelName, ConsoleType.Error);
                 return loaded = false;
             }
 
