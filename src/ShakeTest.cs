@@ -14,7 +14,7 @@ public class ShakeTest : MonoBehaviour {
 		shake.amplitude = 2f;
 		shake.duration = 15f;
 		shake.frequency = 40;
-		shake.command = 0;
+		shake.command = (int)ShakeCommand_t.SHAKE_START;
 		
 		viewEffects.Shake(shake);
 	}
